@@ -1,0 +1,8 @@
+// The content of this file is auto-generated.
+namespace ProductInfos
+{
+    static class SonicRadarInfos
+    {
+        public const string g_sSonicRadarTheme = null;
+    }
+}

@@ -1,0 +1,9 @@
+using FenbeTec.HttpRequest;
+
+namespace FenbeTec.HttpRequest
+{
+  abstract class Builder
+  {
+    public abstract RequestHandlerBase Create();
+  }
+}

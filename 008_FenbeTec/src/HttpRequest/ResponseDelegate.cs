@@ -1,0 +1,6 @@
+using System;
+
+namespace FenbeTec.HttpRequest
+{
+    internal delegate void ResponseDelegate<T>(T response, Object userData);
+}
