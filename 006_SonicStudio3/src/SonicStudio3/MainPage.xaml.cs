@@ -8,7 +8,6 @@ using System.Management;
 
 
 using AudioDeviceManager;
-using NahimicSettingsControlManager;
 
 namespace SonicStudio3
 {
