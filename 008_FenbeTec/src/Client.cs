@@ -367,7 +367,7 @@ namespace FenbeTec
       string transactionID = intData.transactionID;
       string lastChecksum = intData.lastChecksum;
       
-      this._wrapper.FinishUpload(this._webRelayURL, this._token, transactionID, lastChecksum, FinishUpload_Returned, new AsynchronousData(userDelegate, aData.reqStatus, aData.userData, new UploadInternalData(intData.destFolderID, intData.fileName)));
+      aData.reqStatus.WrapperRequestStatus = this._wrapper.FinishUpload(this._webRelayURL, this._token, transactionID, lastChecksum, FinishUpload_Returned, new AsynchronousData(userDelegate, aData.reqStatus, aData.userData, new UploadInternalData(intData.destFolderID, intData.fileName)));
     }
 
     private void FinishUpload_Returned(FinishUpload_Response res, object asynchronousData)

@@ -79,7 +79,7 @@ namespace FenbeTec.HttpRequest
 									new XElement("userid", this._loginInfo.userID),
 									new XElement("token", this._token),
 									new XElement("parent", this._parentFolderID),
-									new XElement("display", FenbeTec.HttpRequest.Base64.Encode(this._folderName)),
+									new XElement("display", FenbeTec.Base64.Encode(this._folderName)),
 									new XElement("isencrypted", 0),
 									new XElement("attribute",
 													new XElement("creationtime", nowTime),

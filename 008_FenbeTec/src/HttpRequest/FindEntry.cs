@@ -78,7 +78,7 @@ namespace FenbeTec.HttpRequest
 			XElement token = new XElement("token",this._token);
 			XElement parent = new XElement("parent",this._parentFolderID);
 			// The entry name is sent Base64 encoded. The type is always "system.unknown".
-			XElement find = new XElement("find",FenbeTec.HttpRequest.Base64.Encode(this._entryName));
+			XElement find = new XElement("find",FenbeTec.Base64.Encode(this._entryName));
 			XElement type = new XElement("type","system.unknown");
 			
 			return new XElement("propfind",userID,token,parent,find,type).ToString();
