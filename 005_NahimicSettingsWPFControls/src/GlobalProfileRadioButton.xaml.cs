@@ -18,7 +18,7 @@ namespace NahimicSettingsWPFControls
         /// Application property. Setting it re-runs UpdateRadioButton so the check state follows
         /// the global profile.
         /// </summary>
-        public static readonly DependencyProperty ApplicationProperty = DependencyProperty.Register("Application", typeof(INSApplication), typeof(ProfileRadioButton),
+        public static readonly DependencyProperty ApplicationProperty = DependencyProperty.Register("Application", typeof(INSApplication), typeof(GlobalProfileRadioButton),
             new PropertyMetadata(new PropertyChangedCallback(OnApplicationChanged)));
 
         /// <summary>

@@ -57,6 +57,7 @@ namespace NhSMConfig
             object nsInstance = null;
             sonicMapperNSCOM.GetNSInstance(ref nsInstance);
             NSControlStore._nsCtrl = (NahimicSettingsControlLib.INSControl)nsInstance;
+            NahimicSettingsControl.s_NahimicSettings = NSControlStore._nsCtrl;
 
             SonicMapperEnhancerProfileCOM sonicMapperEnhancerCOM = new SonicMapperEnhancerProfileCOMClass();
             sonicMapperEnhancerCOM.SetNSInstance(NSControlStore._nsCtrl);
