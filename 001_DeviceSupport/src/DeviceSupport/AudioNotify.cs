@@ -648,5 +648,143 @@ namespace DeviceSupport
             return result;
         }
 
+        /// <summary>
+        /// The full render device ID, "{0.0.0.00000000}.{guid}", of the endpoint that
+        /// GetEndpointGuidFromAPOEndpoint finds for apo_reg_path, or "" when it finds none.
+        /// </summary>
+        public string GetMMDevieIDFromApoEndpoint(string apo_reg_path)
+        {
+            string endpointName = GetEndpointGuidFromAPOEndpoint(apo_reg_path);
+            if (endpointName == "")
+            {
+                return "";
+            }
+            return "{0.0.0.00000000}." + endpointName;
+        }
+
+        public FormFactor GetEndpointFormFactorFromApoEpRegPath(string apo_reg_path)
+        {
+            return GetEndpointFormFactor(GetEndpointGuidFromAPOEndpoint(apo_reg_path));
+        }
+
+        /// <summary>
+        /// Reads the form factor property of the Render endpoint subkey endpointName. kUnknown when
+        /// the name is "" or the key or value is missing.
+        /// </summary>
+        internal FormFactor GetEndpointFormFactor(string endpointName)
+        {
+            FormFactor result = FormFactor.kUnknown;
+            if (endpointName != "")
+            {
+                RegistryKey propertiesKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\MMDevices\\Audio\\Render\\" + endpointName + "\\Properties", RegistryKeyPermissionCheck.ReadSubTree, System.Security.AccessControl.RegistryRights.QueryValues);
+                if (propertiesKey != null)
+                {
+                    result = (FormFactor)Convert.ToInt32(propertiesKey.GetValue("{1da5d803-d492-4edd-8c23-e0c0ffee7f0e},0", (int)FormFactor.kUnknown));
+                    propertiesKey.Close();
+                }
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Returns the DeviceState of the first endpoint whose name device_id contains, ignoring
+        /// case, so a full device ID and a bare "{guid}" both work. DUNotPresent when none matches.
+        /// </summary>
+        public EndpointDeviceState GetDeviceStatus(string device_id)
+        {
+            EndpointDeviceState result = EndpointDeviceState.DUNotPresent;
+            RegistryKey renderKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\MMDevices\\Audio\\Render", RegistryKeyPermissionCheck.ReadSubTree, System.Security.AccessControl.RegistryRights.QueryValues | System.Security.AccessControl.RegistryRights.EnumerateSubKeys);
+            if (renderKey != null)
+            {
+                string[] subKeyNames = renderKey.GetSubKeyNames();
+                int index = 0;
+                if (0 < subKeyNames.Length)
+                {
+                    do
+                    {
+                        string endpointName = subKeyNames[index];
+                        if (device_id.IndexOf(endpointName, StringComparison.InvariantCultureIgnoreCase) != -1)
+                        {
+                            RegistryKey endpointKey = renderKey.OpenSubKey(endpointName, RegistryKeyPermissionCheck.ReadSubTree, System.Security.AccessControl.RegistryRights.QueryValues);
+                            if (endpointKey != null)
+                            {
+                                result = (EndpointDeviceState)Convert.ToInt32(endpointKey.GetValue("DeviceState", (int)EndpointDeviceState.DUNotPresent));
+                                endpointKey.Close();
+                            }
+                            break;
+                        }
+                        index++;
+                    }
+                    while (index < subKeyNames.Length);
+                }
+                renderKey.Close();
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// True when device_id, a full device ID or a bare "{guid}", contains the name of the
+        /// default endpoint, ignoring case.
+        /// </summary>
+        [return: MarshalAs(UnmanagedType.U1)]
+        public bool IsDefaultEndpoint(string device_id)
+        {
+            string defaultEndpoint = GetDefaultEndpointGuid();
+            return defaultEndpoint != "" && device_id.IndexOf(defaultEndpoint, StringComparison.InvariantCultureIgnoreCase) != -1;
+        }
+
+        /// <summary>
+        /// The default render endpoint is the active one that was made default last: the one whose
+        /// "Role:0" value, a SYSTEMTIME, is the latest. Returns its subkey name, or "" if no active
+        /// endpoint has the value.
+        /// </summary>
+        internal string GetDefaultEndpointGuid()
+        {
+            string result = "";
+            long latest = -1;
+            RegistryKey renderKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\MMDevices\\Audio\\Render", RegistryKeyPermissionCheck.ReadSubTree, System.Security.AccessControl.RegistryRights.QueryValues | System.Security.AccessControl.RegistryRights.EnumerateSubKeys);
+            if (renderKey != null)
+            {
+                string[] subKeyNames = renderKey.GetSubKeyNames();
+                int index = 0;
+                if (0 < subKeyNames.Length)
+                {
+                    do
+                    {
+                        string endpointName = subKeyNames[index];
+                        RegistryKey endpointKey = renderKey.OpenSubKey(endpointName, RegistryKeyPermissionCheck.ReadSubTree, System.Security.AccessControl.RegistryRights.QueryValues);
+                        if (endpointKey != null)
+                        {
+                            byte[] role = endpointKey.GetValue("Role:0") as byte[];
+                            if (role != null && role.Length >= 16
+                                && Convert.ToInt32(endpointKey.GetValue("DeviceState", 0)) == (int)EndpointDeviceState.DUStateActive)
+                            {
+                                // The SYSTEMTIME words are year, month, day of week, day, hour,
+                                // minute, second and milliseconds; all but the day of week are
+                                // read into one number that grows with the time.
+                                long time = BitConverter.ToUInt16(role, 0);
+                                for (int word = 1; word < 8; word++)
+                                {
+                                    if (word != 2)
+                                    {
+                                        time = time * (word == 7 ? 1000 : 100) + BitConverter.ToUInt16(role, word * 2);
+                                    }
+                                }
+                                if (time > latest)
+                                {
+                                    latest = time;
+                                    result = endpointName;
+                                }
+                            }
+                            endpointKey.Close();
+                        }
+                        index++;
+                    }
+                    while (index < subKeyNames.Length);
+                }
+                renderKey.Close();
+            }
+            return result;
+        }
     }
 }
