@@ -155,6 +155,7 @@ namespace DeviceSupport
         public string GetEndpointGuidFromAPOEndpoint(string apo_reg_path)
         {
             string result = "";
+            using RegistryLock registryLock = RegistryLock.Take();
             RegistryKey renderKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\MMDevices\\Audio\\Render", RegistryKeyPermissionCheck.ReadSubTree, System.Security.AccessControl.RegistryRights.QueryValues | System.Security.AccessControl.RegistryRights.EnumerateSubKeys);
             if (renderKey != null)
             {
@@ -201,6 +202,7 @@ namespace DeviceSupport
         public string GetCurrentModeFromAPOEndpoint(string apo_reg_path)
         {
             string result = "";
+            using RegistryLock registryLock = RegistryLock.Take();
             RegistryKey apoKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(apo_reg_path, RegistryKeyPermissionCheck.ReadSubTree, System.Security.AccessControl.RegistryRights.QueryValues);
             if (apoKey != null)
             {
@@ -244,6 +246,7 @@ namespace DeviceSupport
                 // below always finds a table.
                 vendor_id_map[apo_reg_path] = new cliext.VendorIdTable();
             }
+            using RegistryLock registryLock = RegistryLock.Take();
             RegistryKey renderKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\MMDevices\\Audio\\Render", RegistryKeyPermissionCheck.ReadSubTree, System.Security.AccessControl.RegistryRights.QueryValues | System.Security.AccessControl.RegistryRights.EnumerateSubKeys);
             if (renderKey != null)
             {
@@ -301,6 +304,7 @@ namespace DeviceSupport
         /// </summary>
         public string IsDTSAPOInstalledonAnyEndpointAndReturnApoRegPath()
         {
+            using RegistryLock registryLock = RegistryLock.Take();
             RegistryKey renderKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\MMDevices\\Audio\\Render", RegistryKeyPermissionCheck.ReadSubTree, System.Security.AccessControl.RegistryRights.QueryValues | System.Security.AccessControl.RegistryRights.EnumerateSubKeys);
             if (renderKey != null)
             {
@@ -354,6 +358,7 @@ namespace DeviceSupport
         public bool IsAPOInstalledonMMDevice(string endpointGuid)
         {
             bool installed = false;
+            using RegistryLock registryLock = RegistryLock.Take();
             RegistryKey renderKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\MMDevices\\Audio\\Render", RegistryKeyPermissionCheck.ReadSubTree, System.Security.AccessControl.RegistryRights.QueryValues | System.Security.AccessControl.RegistryRights.EnumerateSubKeys);
             if (renderKey != null)
             {
@@ -406,6 +411,7 @@ namespace DeviceSupport
         public bool IsDTSAPOInstalledOnAnotherMMDevice(string device_id)
         {
             bool installed = false;
+            using RegistryLock registryLock = RegistryLock.Take();
             RegistryKey renderKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\MMDevices\\Audio\\Render", RegistryKeyPermissionCheck.ReadSubTree, System.Security.AccessControl.RegistryRights.QueryValues | System.Security.AccessControl.RegistryRights.EnumerateSubKeys);
             if (renderKey != null)
             {
@@ -461,6 +467,7 @@ namespace DeviceSupport
         public string GetDTSAPOEnpointApoRegPathInstalledOnAnotherMMDevice(string device_id)
         {
             string empty = String.Empty;
+            using RegistryLock registryLock = RegistryLock.Take();
             RegistryKey renderKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\MMDevices\\Audio\\Render", RegistryKeyPermissionCheck.ReadSubTree, System.Security.AccessControl.RegistryRights.QueryValues | System.Security.AccessControl.RegistryRights.EnumerateSubKeys);
             if (renderKey != null)
             {
@@ -515,6 +522,7 @@ namespace DeviceSupport
         public int GetNumberofEndpointsRALMEDEXApoInstalled()
         {
             int result = 0;
+            using RegistryLock registryLock = RegistryLock.Take();
             RegistryKey renderKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\MMDevices\\Audio\\Render", RegistryKeyPermissionCheck.ReadSubTree, System.Security.AccessControl.RegistryRights.QueryValues | System.Security.AccessControl.RegistryRights.EnumerateSubKeys);
             if (renderKey != null)
             {
@@ -563,6 +571,7 @@ namespace DeviceSupport
         public string GetAllRALMEDEXApoEndpointsApoRegPaths()
         {
             string paths = null;
+            using RegistryLock registryLock = RegistryLock.Take();
             RegistryKey renderKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\MMDevices\\Audio\\Render", RegistryKeyPermissionCheck.ReadSubTree, System.Security.AccessControl.RegistryRights.QueryValues | System.Security.AccessControl.RegistryRights.EnumerateSubKeys);
             if (renderKey != null)
             {
@@ -611,6 +620,7 @@ namespace DeviceSupport
         public bool IsRTKCodec(string device_id)
         {
             bool result = false;
+            using RegistryLock registryLock = RegistryLock.Take();
             RegistryKey renderKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\MMDevices\\Audio\\Render", RegistryKeyPermissionCheck.ReadSubTree, System.Security.AccessControl.RegistryRights.QueryValues | System.Security.AccessControl.RegistryRights.EnumerateSubKeys);
             if (renderKey != null)
             {
@@ -676,6 +686,7 @@ namespace DeviceSupport
             FormFactor result = FormFactor.kUnknown;
             if (endpointName != "")
             {
+                using RegistryLock registryLock = RegistryLock.Take();
                 RegistryKey propertiesKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\MMDevices\\Audio\\Render\\" + endpointName + "\\Properties", RegistryKeyPermissionCheck.ReadSubTree, System.Security.AccessControl.RegistryRights.QueryValues);
                 if (propertiesKey != null)
                 {
@@ -693,6 +704,7 @@ namespace DeviceSupport
         public EndpointDeviceState GetDeviceStatus(string device_id)
         {
             EndpointDeviceState result = EndpointDeviceState.DUNotPresent;
+            using RegistryLock registryLock = RegistryLock.Take();
             RegistryKey renderKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\MMDevices\\Audio\\Render", RegistryKeyPermissionCheck.ReadSubTree, System.Security.AccessControl.RegistryRights.QueryValues | System.Security.AccessControl.RegistryRights.EnumerateSubKeys);
             if (renderKey != null)
             {
@@ -742,6 +754,7 @@ namespace DeviceSupport
         {
             string result = "";
             long latest = -1;
+            using RegistryLock registryLock = RegistryLock.Take();
             RegistryKey renderKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\MMDevices\\Audio\\Render", RegistryKeyPermissionCheck.ReadSubTree, System.Security.AccessControl.RegistryRights.QueryValues | System.Security.AccessControl.RegistryRights.EnumerateSubKeys);
             if (renderKey != null)
             {

@@ -49,6 +49,26 @@ namespace DeviceSupport
         }
     }
 
+    /// <summary>
+    /// Held by each AudioSupport query while its keys are open: the monitor of
+    /// Registry.LocalMachine, which the watcher threads poll under. Mono's registry-in-files shares
+    /// one entry between all open keys of a path, and closing one makes the others read as
+    /// deleted, so no key may be open on two threads at once.
+    /// </summary>
+    internal struct RegistryLock : IDisposable
+    {
+        internal static RegistryLock Take()
+        {
+            Monitor.Enter(Microsoft.Win32.Registry.LocalMachine);
+            return new RegistryLock();
+        }
+
+        public void Dispose()
+        {
+            Monitor.Exit(Microsoft.Win32.Registry.LocalMachine);
+        }
+    }
+
     public partial class AudioNotify
     {
         /// <summary>
@@ -57,9 +77,8 @@ namespace DeviceSupport
         /// </summary>
         private const int kPollInterval = 50;
 
-        // Each poll, with the callbacks it makes, runs under lock (Registry.LocalMachine). Mono's
-        // registry-in-files shares one entry between all open keys of a path, and closing one makes
-        // the others read as deleted, so keys the watchers open must not be open twice at once.
+        // Each poll, with the callbacks it makes, runs under lock (Registry.LocalMachine), as every
+        // AudioSupport query does (RegistryLock).
 
         /// <summary>
         /// callback receives the notifications of endpoint_guid, a Render endpoint subkey name

@@ -1002,7 +1002,7 @@ namespace FenvaZa
         /// </summary>
         public static RegistryKey GetAppRegKey(bool writable)
         {
-            string levelField = @"Software\SRS Labs\APO\APO GUI";
+            string levelField = @"Software\NORRELIX Labs\APO\APO GUI";
 
             if (writable)
                 return Registry.LocalMachine.CreateSubKey(levelField);
@@ -2736,7 +2736,7 @@ namespace FenvaZa
                 }
                 if(audioSupport.IsVendorID(InfoEndpoint.RegistryPath,"VEN_14F1"))
                 {
-                    using (RegistryKey ralmedexRegKey = Registry.LocalMachine.OpenSubKey(@"Software\SRS Labs\APO"))
+                    using (RegistryKey ralmedexRegKey = Registry.LocalMachine.OpenSubKey(@"Software\NORRELIX Labs\APO"))
                     {
                         if (ralmedexRegKey != null)
                         {

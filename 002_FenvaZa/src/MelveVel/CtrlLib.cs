@@ -1,13 +1,11 @@
 using System;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
-using Device;
 
 namespace MelveVel
 {
     #region ISRSAPOControlEnumerator2
     [ComImport]
-    [TypeIdentifier]
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     [Guid("7AA5821E-CC36-4CDA-8F05-EC2ACEFB568F")]
     public interface ISRSAPOControlEnumerator2 : ISRSAPOControlEnumerator
@@ -18,7 +16,6 @@ namespace MelveVel
     #endregion
     #region ISRSEndpointEnumerator
     [ComImport]
-    [TypeIdentifier]
     [Guid("97AF0962-1AF3-46C5-9CF7-CB26B5C80844")]
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface ISRSEndpointEnumerator
@@ -32,7 +29,6 @@ namespace MelveVel
     #region ISRSAPOControl2
     [Guid("833C2AE0-25A5-436F-A1CB-9858D3F55C37")]
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-    [TypeIdentifier]
     [ComImport]
     public interface ISRSAPOControl2 : ISRSAPOControl
     {
@@ -52,7 +48,6 @@ namespace MelveVel
     [Guid("6E109C9F-E5D2-4F6C-BEC4-D4033C6DC442")]
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     [ComImport]
-    [TypeIdentifier]
     public interface ISRSEndpointInfo
     {
         string RegistryPath
@@ -75,7 +70,6 @@ namespace MelveVel
     [Guid("BAB8A0C6-7C52-4756-8239-3D224BE8ACFF")]
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     [ComImport]
-    [TypeIdentifier]
     public interface ISRSEndpointInfo5 : ISRSEndpointInfo4, ISRSEndpointInfo3, ISRSEndpointInfo2, ISRSEndpointInfo
     {
         [return: MarshalAs(UnmanagedType.Interface)]
@@ -84,7 +78,6 @@ namespace MelveVel
     [ComImport]
     [Guid("49716D7B-0ED9-442B-8F8A-BF3826BD9B15")]
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-    [TypeIdentifier]
     public interface ISRSEndpointInfo4 : ISRSEndpointInfo3, ISRSEndpointInfo2, ISRSEndpointInfo
     {
         /// <summary>
@@ -106,7 +99,6 @@ namespace MelveVel
     /// packed on 4-byte boundaries.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Pack = 4)]
-    [TypeIdentifier("B6866F41-EA84-4BF3-B1FB-14AC039523C6", "MelveVel.HpeqType")]
     public struct HpeqType
     {
         [MarshalAs(UnmanagedType.BStr)]
@@ -116,7 +108,6 @@ namespace MelveVel
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     [Guid("D9A5AE7E-65CC-4B5D-ACD0-49F7D5527058")]
     [ComImport]
-    [TypeIdentifier]
     public interface IHpeqInfo
     {
         /// <summary>
@@ -140,7 +131,6 @@ namespace MelveVel
     #endregion
 
     #region SRSAPO_XXX enums
-    [TypeIdentifier("B6866F41-EA84-4BF3-B1FB-14AC039523C6", "MelveVel.SRSAPOEndpointConfig")]
     public enum SRSAPOEndpointConfig
     {
         kSRSAPO_EPCfg_None,
@@ -151,7 +141,6 @@ namespace MelveVel
         /// </summary>
         kSRSAPO_EPCfg_Count
     }
-    [TypeIdentifier("B6866F41-EA84-4BF3-B1FB-14AC039523C6", "MelveVel.SRSAPOControlType")]
     public enum SRSAPOControlType
     {
         kSRSAPO_Cont_Public,

@@ -142,7 +142,9 @@ namespace cynora
                             {
                                 // Only the first entry whose path contains the key is removed;
                                 // breaking right away also avoids walking indices shifted by
-                                // RemoveAt.
+                                // RemoveAt. Its listener is disposed on another thread, as this
+                                // callback may run on that listener's own thread.
+                                new Action(audio_notify_list[i].audio_notify.Dispose).BeginInvoke(null, null);
                                 audio_notify_list.RemoveAt(i);
                                 break;
                             }
@@ -276,7 +278,7 @@ namespace cynora
                 {
                     // A new system object is created here instead of reusing apo_system, and it is
                     // initialised before enumerating, as everywhere else it is built.
-                    var app_system = (SRSAPOSystem)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("{FCDE348C-3789-43E4-B80D-BED94FBB02B8}")));
+                    var app_system = new SRSAPOSystem();
                     app_system.InitializeSystem("");
                     NORRELIXEndpointEnumerator ee = app_system.EnumerateNORRELIXEndpoints();
                     if (ee != null)
@@ -388,7 +390,7 @@ namespace cynora
                 // Not found;  update the existing and add a new one to the list
                 if (!found)
                 {
-                    var app_system = (SRSAPOSystem)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("{FCDE348C-3789-43E4-B80D-BED94FBB02B8}")));
+                    var app_system = new SRSAPOSystem();
                     app_system.InitializeSystem("");
                     NORRELIXEndpointEnumerator ee = app_system.EnumerateNORRELIXEndpoints();
                     if (ee != null)
@@ -494,7 +496,7 @@ namespace cynora
                 // Not found;  update the existing and add a new one to the list
                 if (!found)
                 {
-                    var app_system = (SRSAPOSystem)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("{FCDE348C-3789-43E4-B80D-BED94FBB02B8}")));
+                    var app_system = new SRSAPOSystem();
                     app_system.InitializeSystem("");
                     NORRELIXEndpointEnumerator ee = app_system.EnumerateNORRELIXEndpoints();
                     if (ee != null)
@@ -523,6 +525,7 @@ namespace cynora
                                     // A listed endpoint now exists, so the fallback listener is
                                     // released.
                                     audio_notify_temp.Dispose();
+                                    audio_notify_temp = null;
                                 }
                             }
                         }
@@ -698,7 +701,7 @@ namespace cynora
             using (RegistryKey appRegKey = GetAppRegKey(false))
             {
                 string desired_mode_name = "";
-                string preferred_mode = "";
+                string preferred_mode = null;
 
 				SRSAPOConfigEnumerator config_params = ei.config_enum;
 
@@ -728,8 +731,7 @@ namespace cynora
                         {
                             // Saved modes win over config defaults, and a non-string value makes
                             // the cast throw out of this method. With no app key, preferred_mode
-                            // stays "" rather than null, so no default is built and no mode will
-                            // match.
+                            // stays null and the default is built below.
                             preferred_mode = (string)appRegKey.GetValue(kRegInternal);
                         }
                         if (preferred_mode == null)
@@ -955,7 +957,7 @@ namespace cynora
                             {
                                 // Each call builds its own system object rather than using
                                 // apo_system.
-                                SRSAPOSystem app_system = (SRSAPOSystem)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("{FCDE348C-3789-43E4-B80D-BED94FBB02B8}")));
+                                SRSAPOSystem app_system = new SRSAPOSystem();
                                 app_system.InitializeSystem("");
                                 NORRELIXEndpointEnumerator ee = app_system.EnumerateNORRELIXEndpoints();
                                 if (ee != null)
@@ -993,7 +995,7 @@ namespace cynora
             bool retCall = true;
             try
             {
-                apo_system = (SRSAPOSystem)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("{FCDE348C-3789-43E4-B80D-BED94FBB02B8}")));
+                apo_system = new SRSAPOSystem();
                 apo_system.InitializeSystem("");
                 NORRELIXEndpointEnumerator ee = apo_system.EnumerateNORRELIXEndpoints();
                 if (ee != null)
@@ -1042,7 +1044,7 @@ namespace cynora
                 // At least one ';' is required, so a single path with no delimiter adds nothing.
                 // "a;b;" splits into "a", "b" and "", and items lacking both "{" and "Software"
                 // are skipped.
-                if (list.Contains(';') && apoEndpoints > 0)
+                if (apoEndpoints > 0 && list.Contains(';'))
                 {
                     string[] array = list.Split(';');
                     for (int i = 0; i < array.Length; i++)
