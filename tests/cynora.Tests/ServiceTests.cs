@@ -111,6 +111,7 @@ public class ServiceTests : IClassFixture<SeededRegistry>, IDisposable
         Set(AppKey, "Headphones", "ApoOpMode:UAPO3-3D/UAPO3-Headphone");
         Endpoint("{a1}", 3);
         WaitFor("ApoOpMode:UAPO3-3D/UAPO3-Headphone", () => Mode("{a1}"));
+        Thread.Sleep(500); // the worker then lists {a1} and ends the first fallback listener
         Set(Render + "{a1}", "DeviceState", 4);
         Thread.Sleep(300);
         Endpoint("{b2}", 3);

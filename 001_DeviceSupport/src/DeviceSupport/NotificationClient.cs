@@ -77,6 +77,10 @@ namespace DeviceSupport
         /// </summary>
         private const int kPollInterval = 50;
 
+        private FormFactor m_FormFactor;
+        private Hashtable m_EndpointStates;
+        private string m_DefaultEndpoint;
+
         // Each poll, with the callbacks it makes, runs under lock (Registry.LocalMachine), as every
         // AudioSupport query does (RegistryLock).
 
@@ -93,14 +97,22 @@ namespace DeviceSupport
             m_RegPath = endpoint_guid;
             m_AudioSupport = new AudioSupport();
             m_StopThreadEvent = new ManualResetEvent(false);
+            // What the watchers start from is read here, so every change after construction is
+            // reported, however late their threads first run.
             if (device_notifications)
             {
+                lock (Microsoft.Win32.Registry.LocalMachine)
+                {
+                    m_EndpointStates = ReadEndpointStates();
+                    m_DefaultEndpoint = m_AudioSupport.GetDefaultEndpointGuid();
+                }
                 m_NotifyClient = NotificationClient.Create(callback);
                 m_RegisteredWithMMDeviceEnumerator = true;
                 SetupHeadsetDetection();
             }
             if (registry_notifications)
             {
+                m_FormFactor = m_AudioSupport.GetEndpointFormFactor(m_RegPath);
                 SetupRegistryNotification();
             }
         }
@@ -111,11 +123,7 @@ namespace DeviceSupport
         /// </summary>
         private void RegNotifyThread()
         {
-            FormFactor formFactor;
-            lock (Microsoft.Win32.Registry.LocalMachine)
-            {
-                formFactor = m_AudioSupport.GetEndpointFormFactor(m_RegPath);
-            }
+            FormFactor formFactor = m_FormFactor;
             while (!m_StopThreadEvent.WaitOne(kPollInterval))
             {
                 lock (Microsoft.Win32.Registry.LocalMachine)
@@ -138,13 +146,8 @@ namespace DeviceSupport
         /// </summary>
         private unsafe void HeadsetNotifyThread()
         {
-            Hashtable states;
-            string defaultEndpoint;
-            lock (Microsoft.Win32.Registry.LocalMachine)
-            {
-                states = ReadEndpointStates();
-                defaultEndpoint = m_AudioSupport.GetDefaultEndpointGuid();
-            }
+            Hashtable states = m_EndpointStates;
+            string defaultEndpoint = m_DefaultEndpoint;
             while (!m_StopThreadEvent.WaitOne(kPollInterval))
             {
                 lock (Microsoft.Win32.Registry.LocalMachine)
