@@ -37,8 +37,9 @@ namespace MelveVel
     }
 
     /// <summary>
-    /// Registry access of the stand-in. It takes the lock DeviceSupport's watcher threads poll under:
-    /// Mono's registry shares one entry between the open keys of a path.
+    /// Registry access of the stand-in. Read and Write take the lock DeviceSupport's watcher threads
+    /// poll under (Mono's registry shares one entry between the open keys of a path); the
+    /// AudioSupport queries take it themselves.
     /// </summary>
     internal static class ApoRegistry
     {

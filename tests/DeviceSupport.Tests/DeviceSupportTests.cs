@@ -144,7 +144,6 @@ public class DeviceSupportTests : IClassFixture<SeededRegistry>, IDisposable
         using (new AudioNotify(watcher, "{a1}", true, true))
         using (new AudioNotify(fallback, "", true, false))
         {
-            Thread.Sleep(300);
             Set(Render + "{a1}", "DeviceState", 8);
             WaitFor(watcher, "state " + a + " 8");
             Set(Render + "{a1}", "DeviceState", 1);
@@ -166,7 +165,6 @@ public class DeviceSupportTests : IClassFixture<SeededRegistry>, IDisposable
         Endpoint("{b2}", 1, 1, Apo + "{b2}", new DateTime(2024, 2, 1));
         var recorder = new Recorder();
         var notify = new AudioNotify(recorder, "{a1}", true, true);
-        Thread.Sleep(200);
         notify.Dispose();
         notify.Dispose();
         Set(Render + "{a1}", "DeviceState", 8);

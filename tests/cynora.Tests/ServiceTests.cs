@@ -83,7 +83,6 @@ public class ServiceTests : IClassFixture<SeededRegistry>, IDisposable
     /// <summary>The current mode of the endpoint's APO, where the service sets it.</summary>
     private static string Mode(string guid)
     {
-        lock (Registry.LocalMachine)
         using (var support = new AudioSupport())
             return support.GetCurrentModeFromAPOEndpoint(Apo + guid);
     }
