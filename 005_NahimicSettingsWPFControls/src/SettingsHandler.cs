@@ -21,9 +21,10 @@ namespace NahimicSettingsWPFControls
 
     /// <summary>
     /// Opens the listed settings in the store of the global profile and hands each change of one of
-    /// them to its control's Notify. It holds no WPF type.
+    /// them to its control's Notify. When another profile becomes the global one, the list is opened
+    /// again in it. It holds no WPF type.
     /// </summary>
-    public class SettingsHandler : INSNotificationClient
+    public class SettingsHandler : INSNotificationClient2
     {
         private readonly Action<ENahimicSetting> _notify;
         private NahimicSettingEntryList _nSettingList;
@@ -91,6 +92,18 @@ namespace NahimicSettingsWPFControls
             if (!IsBlind && profileId == _profileId && _nSettingList.Any(entry => entry.Setting == eSetting))
             {
                 _notify(eSetting);
+            }
+        }
+
+        /// <summary>
+        /// Reopens the list in the new global profile and hands each of its settings to notify.
+        /// </summary>
+        public void GlobalProfileSelectionChanged(Guid newGlobalProfileId)
+        {
+            NSettingList = _nSettingList;
+            foreach (NahimicSettingEntry entry in _nSettingList)
+            {
+                _notify(entry.Setting);
             }
         }
 

@@ -62,6 +62,27 @@ public class SettingsTests
     }
 
     [Fact]
+    public void HandlerFollowsTheGlobalProfile()
+    {
+        List<ENahimicSetting> notified = new List<ENahimicSetting>();
+        SettingsHandler handler = Open(notified, ENahimicSetting.NS_SETTING_CUSTOM_0);
+        INSControl nahimicSettings = NahimicSettingsControl.s_NahimicSettings;
+        INSProfile music = handler.NSProfile, gaming = null;
+        nahimicSettings.GetProfile(2, ref gaming);
+
+        nahimicSettings.SetGlobalProfile(gaming);
+        Assert.Same(gaming, handler.NSProfile);
+        Assert.Equal(ENahimicSetting.NS_SETTING_CUSTOM_0, Assert.Single(notified));
+
+        handler.NSProfile.SetCurrentEqPreset("Bass");
+        handler.NSSetting.GetFloatSetting(out float gain);
+        music.GetCurrentEqPreset(out string musicPreset);
+        Assert.Equal(6f, gain);
+        Assert.Equal("Flat", musicPreset);
+        Assert.Equal(2, notified.Count);
+    }
+
+    [Fact]
     public void ProfilesBuiltForTheSameProfileAreEqual()
     {
         INSControl nahimicSettings = new NSControl();
