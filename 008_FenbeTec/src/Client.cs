@@ -68,6 +68,8 @@ namespace FenbeTec
     public RequestStatus Login(LoginInfo loginInfo, ResponseDelegate del, object userData)
     {
       ClearLoginInfo();
+      this.OnPropertyChanged("Connected");
+      this.OnPropertyChanged("UserID");
       this._loginInfo = loginInfo;
 
       RequestStatus requestStatus = new RequestStatus();

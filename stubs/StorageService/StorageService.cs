@@ -128,6 +128,7 @@ namespace StorageService
         return HandleUpload(call, body, query, reply);
 
       XElement request = XElement.Parse(Encoding.UTF8.GetString(body));
+      if (request.Name != reply.Name) return 12; // a request is rooted like its reply
       if ((string)request.Element("userid") != _userID) return 2;
       if (call == "requestservicegateway")
       {

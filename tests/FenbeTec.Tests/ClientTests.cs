@@ -132,6 +132,10 @@ namespace FenbeTec.Tests
       Assert.NotEqual(0, fileID);
       Assert.Equal(fileID, Upload(client, "two!", "upload.txt", client.RootFolderID, fileID).fileID);
       Assert.Equal("two!", Download(client, fileID).text);
+      MemoryStream written = new MemoryStream(); // not rewound: the whole stream is still sent
+      written.Write(Encoding.UTF8.GetBytes("three"), 0, 5);
+      Assert.Equal(fileID, Wait<long>(done => client.Upload(written, "upload.txt", client.RootFolderID, fileID, (e, f, n, id, u) => done(id), null)));
+      Assert.Equal("three", Download(client, fileID).text);
     }
 
     [Fact]

@@ -71,9 +71,9 @@ namespace FenbeTec.HttpRequest
 	
 			//製作建立時間
 			DateTime dt1970 = new DateTime(1970,1,1);
-			// Whole seconds since the 1970 epoch, taken from local time. For example, 90.7 seconds
+			// Whole seconds since the 1970 epoch, taken from UTC. For example, 90.7 seconds
 			// past it gives "90". All three attribute times get the same value.
-			String nowTime = Convert.ToString(Convert.ToUInt64((DateTime.Now-dt1970).TotalSeconds));
+			String nowTime = Convert.ToString(Convert.ToUInt64((DateTime.UtcNow-dt1970).TotalSeconds));
 			//--
 			return new XElement("create",
 									new XElement("userid", this._loginInfo.userID),

@@ -141,8 +141,8 @@ namespace FenbeTec.HttpRequest
 				// The post stream must be closed before BeginGetResponse, or the body is not
 				// complete.
 				Stream postStream = this._request.EndGetRequestStream(asynchronousResult);
-				this.HandlePostStream(postStream);
-				postStream.Close();
+				try{this.HandlePostStream(postStream);}
+				finally{postStream.Close();}
 				this.AskForResponse();
 			}
 			catch(WebException ex)
@@ -189,6 +189,8 @@ namespace FenbeTec.HttpRequest
 			}
 			catch(WebException ex)
 			{
+				// The error status's response is closed, or its connection stays held.
+				if(ex.Response != null){ex.Response.Close();}
 				//Request中斷Exception (WebException.Status==WebExceptionStatus.RequestCanceled)
 				//連線相關Exception (其他WebException.Status)
 				if(ex.Status == WebExceptionStatus.RequestCanceled){this.SendResponse(RequestError.Type.RequestCanceled);}

@@ -75,7 +75,7 @@ namespace FenbeTec.HttpRequest
 			String displayBase64= Base64.Encode(this._fileName);
 			String urlEncodedDisplayBase64 = Crypto.UrlEncodeUpperCase(displayBase64);
 			
-			String nowTime = Convert.ToString(Time.GetTimestamp(DateTime.Now));
+			String nowTime = Convert.ToString(Time.GetTimestamp(DateTime.UtcNow));
 			
 			// 製作file attributes內容
 			String fileAttribute = "";

@@ -56,13 +56,14 @@ namespace FenbeTec.HttpRequest
 
 		/// <summary>
 		/// The body is the raw stream bytes, not XML, so this builder derives from
-		/// PostRequestBuilder directly. The array is sized to the stream's Length, and reading
-		/// starts at the stream's current Position.
+		/// PostRequestBuilder directly. The array is sized to the stream's Length, and the whole
+		/// stream is read from its start, as many Read calls as it takes.
 		/// </summary>
 		override protected byte[] CreateData()
 		{
 			Byte[] results = new Byte[this._stream.Length];
-			this._stream.Read(results, 0, (int)this._stream.Length);
+			this._stream.Position = 0;
+			for(int read = 0, n = 1; n > 0 && read < results.Length; read += n){n = this._stream.Read(results, read, results.Length - read);}
 			return results;
 		}
 	}

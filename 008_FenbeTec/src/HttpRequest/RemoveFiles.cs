@@ -69,7 +69,7 @@ namespace FenbeTec.HttpRequest
 			}
 			XElement id = new XElement("id",fileIdsStr);
 			
-			return new XElement("remote",userID ,token, id).ToString();
+			return new XElement("remove",userID ,token, id).ToString();
 		}
 	}
 }
