@@ -99,6 +99,8 @@ public class DeviceSupportTests : IClassFixture<SeededRegistry>, IDisposable
             Assert.Equal("{b2}", support.GetEndpointGuidFromAPOEndpoint(Apo + "{B2}"));
             Assert.Equal("{c3}", support.GetEndpointGuidFromAPOEndpoint(Apo + "{c3}"));
             Assert.Equal("ApoOpMode:UAPO3-Surround/UAPO3-Internal Stereo", support.GetCurrentModeFromAPOEndpoint(Apo + "{a1}"));
+            Set(Apo + "{b2}", "NorrelixApoCurrOpMode", "ApoOpMode:UAPO3-Baseline/UAPO3-Headphones");
+            Assert.Equal("ApoOpMode:UAPO3-Baseline/UAPO3-Headphones", support.GetCurrentModeFromAPOEndpoint(Apo + "{b2}"));
             Assert.True(support.IsVendorID(Apo + "{a1}", "VEN_10EC"));
             Set(Render + @"{a1}\Properties", "{b3f8fa53-0004-438e-9003-51a46e139bfc},2", null);
             Assert.True(support.IsVendorID(Apo + "{a1}", "VEN_10EC"));

@@ -196,8 +196,8 @@ namespace DeviceSupport
         }
 
         /// <summary>
-        /// Reads the current mode stored as binary under the APO key and decodes it as UTF-8.
-        /// Returns "" when the key or value is missing.
+        /// Reads the current mode stored as binary under the APO key and decodes it as UTF-8;
+        /// a mode stored as a string is returned as it is. Returns "" when the key or value is missing.
         /// </summary>
         public string GetCurrentModeFromAPOEndpoint(string apo_reg_path)
         {
@@ -213,7 +213,7 @@ namespace DeviceSupport
                 if (obj != null && obj.ToString() != "")
                 {
                     byte[] bytes = obj as byte[];
-                    result = Encoding.UTF8.GetString(bytes);
+                    result = bytes != null ? Encoding.UTF8.GetString(bytes) : obj.ToString();
                 }
                 apoKey.Close();
             }
