@@ -70,7 +70,7 @@ namespace cynora
         public bool IsHeadsetConnected(SRSCOMEndpointInfo ei)
         {
             bool headsetConnected = true;
-            AudioSupport audio_support = new AudioSupport();
+            using AudioSupport audio_support = new AudioSupport();
             try
             {
                 ISRSEndpointInfo4 ei4 = (ISRSEndpointInfo4)ei;
@@ -249,6 +249,9 @@ namespace cynora
                 // Found;  search the pre-existing list
                 if ((audio_notify_list.Count>0)&found)
                 {
+                    // The callbacks walk and change the list under the registry lock that
+                    // AudioNotify's watchers call them under, so the workers take it too.
+                    lock (Registry.LocalMachine)
                     foreach (var i in audio_notify_list)
                     {
                         if (i.audio_notify.RegistryPath.Equals(endpoint))
@@ -304,7 +307,7 @@ namespace cynora
                                     tmp_item.audio_notify.SetupConfigFiles();
                                     tmp_item.endpoint_info = ei;
                                     tmp_item.apo_reg_path = ei.RegistryPath;
-                                    audio_notify_list.Add(tmp_item);
+                                    lock (Registry.LocalMachine) audio_notify_list.Add(tmp_item);
                                 }
                             }
                         }
@@ -367,6 +370,7 @@ namespace cynora
                 // Found;  search the pre-existing list
                 if (audio_notify_list.Count>0&& found)
                 {
+                    lock (Registry.LocalMachine)
                     foreach (var i in audio_notify_list)
                     {
                         if (i.audio_notify.RegistryPath.Equals(endpoint))
@@ -411,7 +415,7 @@ namespace cynora
                                 tmp_item.audio_notify.SetupConfigFiles();
                                 tmp_item.endpoint_info = ei;
                                 tmp_item.apo_reg_path = ei.RegistryPath;
-                                audio_notify_list.Add(tmp_item);
+                                lock (Registry.LocalMachine) audio_notify_list.Add(tmp_item);
                             }
                         }
                     }
@@ -473,6 +477,7 @@ namespace cynora
                 // Found;  search the pre-existing list
                 if (audio_notify_list.Count>0 & found)
                 {
+                    lock (Registry.LocalMachine)
                     foreach (var i in audio_notify_list)
                     {
                         if (i.audio_notify.RegistryPath.Equals(endpoint))
@@ -517,7 +522,7 @@ namespace cynora
                                 tmp_item.audio_notify.SetupConfigFiles();
                                 tmp_item.endpoint_info = ei;
                                 tmp_item.apo_reg_path = ei.RegistryPath;
-                                audio_notify_list.Add(tmp_item);
+                                lock (Registry.LocalMachine) audio_notify_list.Add(tmp_item);
                                 
                                 //from OnStart logic to catch potentially missed devices
                                 if (audio_notify_temp != null)
@@ -1005,7 +1010,8 @@ namespace cynora
                     {
                         EndpointInfo info;
                         info = new EndpointInfo();
-                        string apoEpGuid = new AudioSupport().GetEndpointGuidFromAPOEndpoint(ei.RegistryPath);
+                        string apoEpGuid;
+                        using (var audioSupport = new AudioSupport()) apoEpGuid = audioSupport.GetEndpointGuidFromAPOEndpoint(ei.RegistryPath);
                         info.audio_notify = new AudioNotify(this, apoEpGuid, true, true);
                         info.audio_notify.SetupConfigFiles();
                         info.endpoint_info = ei;
