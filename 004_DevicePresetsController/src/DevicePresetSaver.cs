@@ -17,8 +17,9 @@ namespace DevicePresetsController
         {
             foreach(var item in _sourceEnumerator.GetDevicePresetSources())
             {
-                // Each source is read once per save to compare IDs.
-                if(item.Read().ID == newDevicePreset.ID)
+                // Each source is read once per save to compare IDs; one that holds no preset is
+                // skipped.
+                if(item.Read()?.ID == newDevicePreset.ID)
                 {
                     item.Save(newDevicePreset);
                 }

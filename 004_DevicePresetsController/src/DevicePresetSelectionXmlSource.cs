@@ -62,9 +62,9 @@ namespace DevicePresetsController
             // set to Guid.Empty.
             if (File.Exists(_filePath))
             {
-                using (StreamReader file = File.OpenText(_filePath))
+                try
                 {
-                    try
+                    using (StreamReader file = File.OpenText(_filePath))
                     {
                         var mySerializer = new XmlSerializer(typeof(DevicePresetSelectionXMLModel));
                         DevicePresetSelectionXMLModel presetSelXml = (DevicePresetSelectionXMLModel)mySerializer.Deserialize(new StringReader(file.ReadToEnd()));
@@ -76,8 +76,8 @@ namespace DevicePresetsController
                             return devicePresetSelection;
                         }
                     }
-                    catch {}
                 }
+                catch {}
             }
 
             return new DevicePresetSelection();

@@ -93,6 +93,7 @@ public class DevicePresetsTests : IDisposable
         WritePreset("a.xml", MakePreset(id, "Old", FormFactor.Speakers));
         WritePreset("b.xml", MakePreset(id, "Old", FormFactor.Headphones));
         WritePreset("c.xml", MakePreset(Guid.NewGuid(), "Other", FormFactor.Speakers));
+        File.WriteAllText(_dir + "0.xml", "<broken");
 
         new DevicePresetSaver(new DevicePresetFilesEnumerator(_dir)).Save(MakePreset(id, "New", FormFactor.Speakers));
 
@@ -126,10 +127,15 @@ public class DevicePresetsTests : IDisposable
     {
         File.WriteAllText(_dir + "dev.xml", "<broken");
 
-        var selection = new DevicePresetSelectionXmlSource(_dir + "none.xml", _dir, "dev").Read();
+        var source = new DevicePresetSelectionXmlSource(_dir + "none.xml", _dir, "dev");
+        var selection = source.Read();
 
         Assert.Equal(3, selection.Count);
         Assert.All(selection.Values, id => Assert.Equal(Guid.Empty, id));
+        using (File.Open(_dir + "dev.xml", FileMode.Create)) // held open by a Save
+        {
+            Assert.All(source.Read().Values, id => Assert.Equal(Guid.Empty, id));
+        }
     }
 
     [Fact]
