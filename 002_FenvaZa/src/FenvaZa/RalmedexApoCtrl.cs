@@ -479,6 +479,7 @@ namespace FenvaZa
                 }
                 catch (Exception e)
                 {
+                    apoSystem = null;
                     return 0;
                 }
             }
@@ -561,7 +562,7 @@ namespace FenvaZa
                 {
                     SRSCOMEndpointInfo InfoEndpoint = (SRSCOMEndpointInfo)apoEndpoint;
 
-                    ISRSEndpointInfo5 InfoEndpoint5 = (ISRSEndpointInfo5)InfoEndpoint;
+                    ISRSEndpointInfo5 InfoEndpoint5 = InfoEndpoint as ISRSEndpointInfo5;
                     bIntelGui = false;
                     if (InfoEndpoint5 != null)
                     {
