@@ -177,6 +177,7 @@ namespace NahimicSettingsWPFControls
                 }
 
                 PART_EQPresetComboBox.ItemsSource = this.eqPresetList;
+                PART_EQPresetComboBox.SelectionChanged -= new SelectionChangedEventHandler(this.PART_EQPresetComboBox_SelectionChanged);
                 PART_EQPresetComboBox.SelectionChanged += new SelectionChangedEventHandler(this.PART_EQPresetComboBox_SelectionChanged);
 
                 int count = GetEqPresetCount();
@@ -339,7 +340,7 @@ namespace NahimicSettingsWPFControls
             //
             ComboBox partComboBox = this.GetTemplateChild("PART_EQPresetComboBox") as ComboBox;
             // ItemsSource is assigned and the handler is attached here, and Init does both again
-            // later. If both run, the handler is attached twice.
+            // later; Init detaches the handler first, so it stays attached once.
             if (partComboBox != null)
             {
                 PART_EQPresetComboBox = partComboBox;

@@ -180,6 +180,7 @@ namespace NahimicSettingsWPFControls
             {
             }
             _profile = null;
+            PART_RadioButton.IsChecked = false;
             PART_RadioButton.IsEnabled = false;
         }
         /// <summary>

@@ -43,7 +43,8 @@ namespace NahimicSettingsWPFControls
             ProfileComboBox _instance = (ProfileComboBox)d;
             string value = (string)e.NewValue;
             // If opening the application throws, the combo box is hidden and _application keeps
-            // its previous value.
+            // its previous value. Once loaded, the list is rebuilt for the new application's
+            // custom profile.
             if (value != null)
             {
                 try
@@ -60,7 +61,10 @@ namespace NahimicSettingsWPFControls
                 _instance._application = null;
             }
 
-            _instance.UpdateSelectedProfile();
+            if (_instance.IsLoaded && _instance._application != null)
+                _instance.LoadProfiles();
+            else
+                _instance.UpdateSelectedProfile();
         }
 
         private static void OnMusicOptionStringChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
