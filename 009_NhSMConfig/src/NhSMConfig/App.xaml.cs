@@ -49,6 +49,7 @@ namespace NhSMConfig
                 if (IsAlreadyRunning())
                 {
                     this.Shutdown();
+                    return;
                 }
             }
 

@@ -53,14 +53,17 @@ namespace NhSMConfig
             try
             {
                 //Query the media devices Id
-                ManagementObjectSearcher myObject = new ManagementObjectSearcher(@"\root\cimv2", "Select * From Win32_PnPEntity WHERE ClassGuid='{4D36E96C-E325-11CE-BFC1-08002BE10318}'");
+                using ManagementObjectSearcher myObject = new ManagementObjectSearcher(@"\root\cimv2", "Select * From Win32_PnPEntity WHERE ClassGuid='{4D36E96C-E325-11CE-BFC1-08002BE10318}'");
                 if (myObject != null)
                 {
                     //Browse to the Id list
-                    foreach (ManagementObject currentPCIDevice in myObject.Get())
+                    using ManagementObjectCollection devices = myObject.Get();
+                    foreach (ManagementObject currentPCIDevice in devices)
                     {
                         //Get the current HardwareIds
                         string[] hardwareIds = (string[])currentPCIDevice.GetPropertyValue("HardwareID");
+                        if (hardwareIds == null)
+                            continue;
 
                         // Devices are the outer loop. The first device with any match decides the
                         // theme, even if a later device would match a more specific entry.
