@@ -121,8 +121,9 @@ namespace SonicStudio3
                 {
                     DeviceRoutingProfile curProfile = new DeviceRoutingProfile(path);
                     // Matching is a case-insensitive substring test, so one call can delete
-                    // several rules whose paths contain the given path.
-                    if ((curProfile.FullPath.ToLower().Contains(profile.FullPath.ToLower()) || (profile.PackagePath != null && curProfile.PackagePath.ToLower().Contains(profile.PackagePath.ToLower()))))
+                    // several rules whose paths contain the given path. A stored rule without a
+                    // package path is matched on its full path alone.
+                    if ((curProfile.FullPath.ToLower().Contains(profile.FullPath.ToLower()) || (profile.PackagePath != null && curProfile.PackagePath != null && curProfile.PackagePath.ToLower().Contains(profile.PackagePath.ToLower()))))
                     {
                         ((IItem)curProfile.ProfileStore).Delete();
                         return true;
