@@ -19,7 +19,7 @@ internal static class Module1
     /// Frees a native string held by a marshaling holder. It comes from the global heap, as
     /// MarshaledStringHolder's do; a null pointer is left alone.
     /// </summary>
-    internal static unsafe void asu(sbyte* _Ptr)
+    internal static unsafe void FreeNativeString(sbyte* _Ptr)
     {
         Marshal.FreeHGlobal((IntPtr)_Ptr);
     }
@@ -28,7 +28,7 @@ internal static class Module1
     /// The string less-than that string-keyed maps order their keys by, comparing ordinally.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool agi(string _Left, string _Right)
+    internal static bool StringLess(string _Left, string _Right)
     {
         return string.CompareOrdinal(_Left, _Right) < 0;
     }

@@ -65,7 +65,7 @@ namespace cliext
         }
 
         /// <summary>
-        /// A map keyed by string, each key once, in the ascending order of Module1.agi. The nodes
+        /// A map keyed by string, each key once, in the ascending order of Module1.StringLess. The nodes
         /// form a ring through _Myhead, which holds no value and is the end position.
         /// </summary>
         internal class StringMap<TValue>
@@ -93,7 +93,7 @@ namespace cliext
             internal StringMapNode<TValue> _Find(string _Keyval)
             {
                 StringMapNode<TValue> _Before = _Lbound(_Keyval);
-                if (_Before._Next != _Myhead && !Module1.agi(_Keyval, _Before._Next._Value.first))
+                if (_Before._Next != _Myhead && !Module1.StringLess(_Keyval, _Before._Next._Value.first))
                 {
                     return _Before._Next;
                 }
@@ -103,7 +103,7 @@ namespace cliext
             private StringMapNode<TValue> _Insert(string _Keyval)
             {
                 StringMapNode<TValue> _Before = _Lbound(_Keyval);
-                if (_Before._Next == _Myhead || Module1.agi(_Keyval, _Before._Next._Value.first))
+                if (_Before._Next == _Myhead || Module1.StringLess(_Keyval, _Before._Next._Value.first))
                 {
                     StringMapNode<TValue> _Node = new StringMapNode<TValue>();
                     _Node._Value.first = _Keyval;
@@ -119,7 +119,7 @@ namespace cliext
             private StringMapNode<TValue> _Lbound(string _Keyval)
             {
                 StringMapNode<TValue> _Before = _Myhead;
-                while (_Before._Next != _Myhead && Module1.agi(_Before._Next._Value.first, _Keyval))
+                while (_Before._Next != _Myhead && Module1.StringLess(_Before._Next._Value.first, _Keyval))
                 {
                     _Before = _Before._Next;
                 }

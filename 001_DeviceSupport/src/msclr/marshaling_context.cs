@@ -75,7 +75,7 @@ namespace msclr
 
 		private unsafe void FreeNativeString()
 			{	// destroy string
-			Module1.asu(_ptr);
+			Module1.FreeNativeString(_ptr);
 			}
 
 		/// <summary>
@@ -86,7 +86,7 @@ namespace msclr
 			{
 						if (disposing)
 						{
-							Module1.asu(_ptr);
+							Module1.FreeNativeString(_ptr);
 						}
 						else
 						{
@@ -246,7 +246,7 @@ namespace cliext
 
 		public StringKeyedMap()
 			{	// construct with the default comparator
-			comp = new BinaryDelegate<string, string, bool>(Module1.agi);
+			comp = new BinaryDelegate<string, string, bool>(Module1.StringLess);
 			_Multi = false;
 			}
 
