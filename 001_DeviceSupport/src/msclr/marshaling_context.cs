@@ -141,7 +141,7 @@ namespace cliext
 {
 	internal class input_iterator_tag
 		{
-		public input_iterator_tag(input_iterator_tag A_0)
+		public input_iterator_tag(input_iterator_tag _Right)
 			{
 			}
 
@@ -152,7 +152,7 @@ namespace cliext
 
 	internal class output_iterator_tag
 		{
-		public output_iterator_tag(output_iterator_tag A_0)
+		public output_iterator_tag(output_iterator_tag _Right)
 			{
 			}
 
@@ -163,7 +163,7 @@ namespace cliext
 
 	internal class _Int_iterator_tag
 		{
-		public _Int_iterator_tag(_Int_iterator_tag A_0)
+		public _Int_iterator_tag(_Int_iterator_tag _Right)
 			{
 			}
 
