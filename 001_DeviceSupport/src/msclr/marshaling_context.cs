@@ -45,16 +45,16 @@ namespace msclr
 		/// </summary>
 		void ReleaseCleanUpList()
 		{
-		LinkedList<object>.Enumerator enum0;
+		LinkedList<object>.Enumerator enumerator;
 		IDisposable dtor;
-		enum0 = _clean_up_list.GetEnumerator();
-		if (enum0.MoveNext())
+		enumerator = _clean_up_list.GetEnumerator();
+		if (enumerator.MoveNext())
 			do
 				{
-				dtor = enum0.Current as IDisposable;
+				dtor = enumerator.Current as IDisposable;
 				if (dtor != null) 
 					dtor.Dispose();
-				} while (enum0.MoveNext());
+				} while (enumerator.MoveNext());
 		}
 
 		// default constructor
