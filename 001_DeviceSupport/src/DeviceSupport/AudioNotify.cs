@@ -466,7 +466,6 @@ namespace DeviceSupport
         /// </summary>
         public string GetDTSAPOEnpointApoRegPathInstalledOnAnotherMMDevice(string device_id)
         {
-            string empty = String.Empty;
             using RegistryLock registryLock = RegistryLock.Take();
             RegistryKey renderKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\MMDevices\\Audio\\Render", RegistryKeyPermissionCheck.ReadSubTree, System.Security.AccessControl.RegistryRights.QueryValues | System.Security.AccessControl.RegistryRights.EnumerateSubKeys);
             if (renderKey != null)
@@ -512,7 +511,7 @@ namespace DeviceSupport
                 }
                 renderKey.Close();
             }
-            return empty;
+            return String.Empty;
         }
 
         /// <summary>

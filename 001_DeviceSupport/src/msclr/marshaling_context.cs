@@ -110,8 +110,7 @@ namespace msclr
 		/// </summary>
 		public unsafe MarshaledStringHolder(char** _to_object, string _from_object)
 			{
-			IntPtr _iptr = Marshal.StringToHGlobalUni(_from_object);
-			_ip = _iptr;
+			_ip = Marshal.StringToHGlobalUni(_from_object);
 			*_to_object = (char*)_ip.ToPointer();
 			}
 
