@@ -206,8 +206,7 @@ namespace DeviceSupport
             RegistryKey apoKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(apo_reg_path, RegistryKeyPermissionCheck.ReadSubTree, System.Security.AccessControl.RegistryRights.QueryValues);
             if (apoKey != null)
             {
-                string defaultValue = "";
-                object obj = apoKey.GetValue("NorrelixApoCurrOpMode", defaultValue);
+                object obj = apoKey.GetValue("NorrelixApoCurrOpMode", "");
                 // The default "" is returned when the value is absent, so this test tells a
                 // missing value apart. A value that is not binary makes bytes null here.
                 if (obj != null && obj.ToString() != "")
@@ -318,10 +317,8 @@ namespace DeviceSupport
                         RegistryKey propertiesKey = renderKey.OpenSubKey(endpointName + "\\Properties", RegistryKeyPermissionCheck.ReadSubTree, System.Security.AccessControl.RegistryRights.QueryValues);
                         if (propertiesKey != null)
                         {
-                            string defaultPath = "";
-                            string apoRegPath = Convert.ToString(propertiesKey.GetValue("{7A8B74C8-FA66-4460-8542-D6119C59E9D4},0", defaultPath));
-                            string defaultValue = "";
-                            string apoValue = Convert.ToString(propertiesKey.GetValue("{7A8B74C8-FA66-4460-8542-D6119C59E9D4},2", defaultValue));
+                            string apoRegPath = Convert.ToString(propertiesKey.GetValue("{7A8B74C8-FA66-4460-8542-D6119C59E9D4},0", ""));
+                            string apoValue = Convert.ToString(propertiesKey.GetValue("{7A8B74C8-FA66-4460-8542-D6119C59E9D4},2", ""));
                             // Convert.ToString on the "" defaults gives "" rather than null, so in
                             // practice this check passes; an empty path then opens the
                             // LocalMachine root.
@@ -330,8 +327,7 @@ namespace DeviceSupport
                                 RegistryKey apoKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(apoRegPath, RegistryKeyPermissionCheck.ReadSubTree, System.Security.AccessControl.RegistryRights.QueryValues);
                                 if (apoKey != null)
                                 {
-                                    defaultValue = "";
-                                    if (Convert.ToString(apoKey.GetValue("NorrelixApoTechDllPath", defaultValue)) != "")
+                                    if (Convert.ToString(apoKey.GetValue("NorrelixApoTechDllPath", "")) != "")
                                     {
                                         // Every open key is closed before the early return,
                                         // because the shared close calls below are skipped.
@@ -374,17 +370,14 @@ namespace DeviceSupport
                             RegistryKey propertiesKey = renderKey.OpenSubKey(endpointName + "\\Properties", RegistryKeyPermissionCheck.ReadSubTree, System.Security.AccessControl.RegistryRights.QueryValues);
                             if (propertiesKey != null)
                             {
-                                string defaultPath = "";
-                                string apoRegPath = Convert.ToString(propertiesKey.GetValue("{7A8B74C8-FA66-4460-8542-D6119C59E9D4},0", defaultPath));
-                                string defaultValue = "";
-                                string apoValue = Convert.ToString(propertiesKey.GetValue("{7A8B74C8-FA66-4460-8542-D6119C59E9D4},2", defaultValue));
+                                string apoRegPath = Convert.ToString(propertiesKey.GetValue("{7A8B74C8-FA66-4460-8542-D6119C59E9D4},0", ""));
+                                string apoValue = Convert.ToString(propertiesKey.GetValue("{7A8B74C8-FA66-4460-8542-D6119C59E9D4},2", ""));
                                 if (apoRegPath != null && apoValue != null)
                                 {
                                     RegistryKey apoKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(apoRegPath, RegistryKeyPermissionCheck.ReadSubTree, System.Security.AccessControl.RegistryRights.QueryValues);
                                     if (apoKey != null)
                                     {
-                                        defaultValue = "";
-                                        if (string.Compare(Convert.ToString(apoKey.GetValue("NorrelixApoTechDllPath", defaultValue)), "", true) != 0)
+                                        if (string.Compare(Convert.ToString(apoKey.GetValue("NorrelixApoTechDllPath", "")), "", true) != 0)
                                         {
                                             installed = true;
                                         }
@@ -427,17 +420,14 @@ namespace DeviceSupport
                             RegistryKey propertiesKey = renderKey.OpenSubKey(endpointName + "\\Properties", RegistryKeyPermissionCheck.ReadSubTree, System.Security.AccessControl.RegistryRights.QueryValues);
                             if (propertiesKey != null)
                             {
-                                string defaultPath = "";
-                                string apoRegPath = Convert.ToString(propertiesKey.GetValue("{7A8B74C8-FA66-4460-8542-D6119C59E9D4},0", defaultPath));
-                                string defaultValue = "";
-                                string apoValue = Convert.ToString(propertiesKey.GetValue("{7A8B74C8-FA66-4460-8542-D6119C59E9D4},2", defaultValue));
+                                string apoRegPath = Convert.ToString(propertiesKey.GetValue("{7A8B74C8-FA66-4460-8542-D6119C59E9D4},0", ""));
+                                string apoValue = Convert.ToString(propertiesKey.GetValue("{7A8B74C8-FA66-4460-8542-D6119C59E9D4},2", ""));
                                 if (apoRegPath != null && apoValue != null)
                                 {
                                     RegistryKey apoKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(apoRegPath, RegistryKeyPermissionCheck.ReadSubTree, System.Security.AccessControl.RegistryRights.QueryValues);
                                     if (apoKey != null)
                                     {
-                                        defaultValue = "";
-                                        if (Convert.ToString(apoKey.GetValue("NorrelixApoTechDllPath", defaultValue)) != "")
+                                        if (Convert.ToString(apoKey.GetValue("NorrelixApoTechDllPath", "")) != "")
                                         {
                                             installed = true;
                                         }
@@ -482,17 +472,14 @@ namespace DeviceSupport
                             RegistryKey propertiesKey = renderKey.OpenSubKey(endpointName + "\\Properties", RegistryKeyPermissionCheck.ReadSubTree, System.Security.AccessControl.RegistryRights.QueryValues);
                             if (propertiesKey != null)
                             {
-                                string defaultPath = "";
-                                string apoRegPath = Convert.ToString(propertiesKey.GetValue("{7A8B74C8-FA66-4460-8542-D6119C59E9D4},0", defaultPath));
-                                string defaultValue = "";
-                                string apoValue = Convert.ToString(propertiesKey.GetValue("{7A8B74C8-FA66-4460-8542-D6119C59E9D4},2", defaultValue));
+                                string apoRegPath = Convert.ToString(propertiesKey.GetValue("{7A8B74C8-FA66-4460-8542-D6119C59E9D4},0", ""));
+                                string apoValue = Convert.ToString(propertiesKey.GetValue("{7A8B74C8-FA66-4460-8542-D6119C59E9D4},2", ""));
                                 if (apoRegPath != null && apoValue != null)
                                 {
                                     RegistryKey apoKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(apoRegPath, RegistryKeyPermissionCheck.ReadSubTree, System.Security.AccessControl.RegistryRights.QueryValues);
                                     if (apoKey != null)
                                     {
-                                        defaultValue = "";
-                                        if (Convert.ToString(apoKey.GetValue("NorrelixApoTechDllPath", defaultValue)) != "")
+                                        if (Convert.ToString(apoKey.GetValue("NorrelixApoTechDllPath", "")) != "")
                                         {
                                             apoKey.Close();
                                             propertiesKey.Close();
@@ -535,17 +522,14 @@ namespace DeviceSupport
                         RegistryKey propertiesKey = renderKey.OpenSubKey(endpointName + "\\Properties", RegistryKeyPermissionCheck.ReadSubTree, System.Security.AccessControl.RegistryRights.QueryValues);
                         if (propertiesKey != null)
                         {
-                            string defaultPath = "";
-                            string apoRegPath = Convert.ToString(propertiesKey.GetValue("{7A8B74C8-FA66-4460-8542-D6119C59E9D4},0", defaultPath));
-                            string defaultValue = "";
-                            string apoValue = Convert.ToString(propertiesKey.GetValue("{7A8B74C8-FA66-4460-8542-D6119C59E9D4},2", defaultValue));
+                            string apoRegPath = Convert.ToString(propertiesKey.GetValue("{7A8B74C8-FA66-4460-8542-D6119C59E9D4},0", ""));
+                            string apoValue = Convert.ToString(propertiesKey.GetValue("{7A8B74C8-FA66-4460-8542-D6119C59E9D4},2", ""));
                             if (apoRegPath != null && apoValue != null)
                             {
                                 RegistryKey apoKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(apoRegPath, RegistryKeyPermissionCheck.ReadSubTree, System.Security.AccessControl.RegistryRights.QueryValues);
                                 if (apoKey != null)
                                 {
-                                    defaultValue = "";
-                                    if (Convert.ToString(apoKey.GetValue("NorrelixApoTechDllPath", defaultValue)) != "")
+                                    if (Convert.ToString(apoKey.GetValue("NorrelixApoTechDllPath", "")) != "")
                                     {
                                         result++;
                                     }
@@ -584,17 +568,14 @@ namespace DeviceSupport
                         RegistryKey propertiesKey = renderKey.OpenSubKey(endpointName + "\\Properties", RegistryKeyPermissionCheck.ReadSubTree, System.Security.AccessControl.RegistryRights.QueryValues);
                         if (propertiesKey != null)
                         {
-                            string defaultPath = "";
-                            string apoRegPath = Convert.ToString(propertiesKey.GetValue("{7A8B74C8-FA66-4460-8542-D6119C59E9D4},0", defaultPath));
-                            string defaultValue = "";
-                            string apoValue = Convert.ToString(propertiesKey.GetValue("{7A8B74C8-FA66-4460-8542-D6119C59E9D4},2", defaultValue));
+                            string apoRegPath = Convert.ToString(propertiesKey.GetValue("{7A8B74C8-FA66-4460-8542-D6119C59E9D4},0", ""));
+                            string apoValue = Convert.ToString(propertiesKey.GetValue("{7A8B74C8-FA66-4460-8542-D6119C59E9D4},2", ""));
                             if (apoRegPath != null && apoValue != null)
                             {
                                 RegistryKey apoKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(apoRegPath, RegistryKeyPermissionCheck.ReadSubTree, System.Security.AccessControl.RegistryRights.QueryValues);
                                 if (apoKey != null)
                                 {
-                                    defaultValue = "";
-                                    if (Convert.ToString(apoKey.GetValue("NorrelixApoTechDllPath", defaultValue)) != "")
+                                    if (Convert.ToString(apoKey.GetValue("NorrelixApoTechDllPath", "")) != "")
                                     {
                                         // Duplicates are kept, so a path shared by endpoints
                                         // appears once per endpoint.
