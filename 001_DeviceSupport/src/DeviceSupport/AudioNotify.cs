@@ -53,7 +53,7 @@ namespace DeviceSupport
                 m_StopThreadEvent.Set();
                 // Gives the watcher threads a short head start after the signal before the joins
                 // begin.
-                Module1.Sleep(50u);
+                Module1.Sleep(kPollInterval);
             }
             // Each thread field is checked because either setup method may not have run, leaving
             // its field null.
