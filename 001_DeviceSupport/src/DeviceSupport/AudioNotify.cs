@@ -86,7 +86,7 @@ namespace DeviceSupport
         [HandleProcessCorruptedStateExceptions]
         protected virtual void Dispose(bool disposing)
         {
-            Dispose1();
+            ReleaseResources();
         }
 
         public void Dispose()
@@ -100,7 +100,7 @@ namespace DeviceSupport
         /// may use are disposed. Fields are nulled so a second Dispose finds nothing left to
         /// release.
         /// </summary>
-        private void Dispose1()
+        private void ReleaseResources()
         {
             ShutdownNotifications();
             IDisposable audioSupport;
@@ -129,7 +129,7 @@ namespace DeviceSupport
         [HandleProcessCorruptedStateExceptions]
         protected virtual void Dispose(bool disposing)
         {
-            Dispose1();
+            ReleaseResources();
         }
 
         public void Dispose()
@@ -138,7 +138,7 @@ namespace DeviceSupport
             GC.SuppressFinalize(this);
         }
 
-        private void Dispose1()
+        private void ReleaseResources()
         {
             IDisposable disposable = vendor_id_map as IDisposable;
             if (disposable != null)
