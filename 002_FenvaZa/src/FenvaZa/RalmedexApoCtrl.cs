@@ -494,7 +494,7 @@ namespace FenvaZa
             {
                 return 0;
             }
-            while ((searchEndpoint = (SRSCOMEndpointInfo)list.Next()) != null)
+            while ((searchEndpoint = list.Next()) != null)
             {
                 // An endpoint counts once if it has HPX headphone modes or SS3D internal or
                 // external stereo modes.
@@ -1114,7 +1114,7 @@ namespace FenvaZa
                 return false;
             }
 
-            while ((searchEndpoint = (SRSCOMEndpointInfo)list.Next()) != null)
+            while ((searchEndpoint = list.Next()) != null)
             {
                 device_id = audio_notify_temp.GetMMDevieIDFromApoEndpoint(searchEndpoint.RegistryPath);
 
@@ -2148,7 +2148,7 @@ namespace FenvaZa
                     SRSAPOCOMControl control;
                     try
                     {
-                        control = (SRSAPOCOMControl)controlEnum2.GetControlFromName(uts);
+                        control = controlEnum2.GetControlFromName(uts);
                     }
                     catch (Exception)
                     {
@@ -2260,7 +2260,7 @@ namespace FenvaZa
                         ISRSAPOControlEnumerator2 controlEnum2 = (ISRSAPOControlEnumerator2)controlEnum;
                         if (controlEnum2 != null)
                         {
-                            SRSAPOCOMControl control = (SRSAPOCOMControl)controlEnum2.GetControlFromName(uts);
+                            SRSAPOCOMControl control = controlEnum2.GetControlFromName(uts);
                             if (control != null)
                             {
                                 control.Value = (int)value;
@@ -2317,7 +2317,7 @@ namespace FenvaZa
                         ISRSAPOControlEnumerator2 controlEnum2 = (ISRSAPOControlEnumerator2)controlEnum;
                         if (controlEnum2 != null)
                         {
-                            SRSAPOCOMControl control = (SRSAPOCOMControl)controlEnum2.GetControlFromName(uts);
+                            SRSAPOCOMControl control = controlEnum2.GetControlFromName(uts);
                             if (control != null)
                             {
                                 control.Value = (int)value;
@@ -2349,7 +2349,7 @@ namespace FenvaZa
                     SRSAPOControlEnumerator controlEnum = mode[SRSAPOControlType.kSRSAPO_Cont_Public];
                     ISRSAPOControlEnumerator2 controlEnum2 = (ISRSAPOControlEnumerator2) controlEnum;
                     if(controlEnum2 != null) {
-                        SRSAPOCOMControl control = (SRSAPOCOMControl)controlEnum2.GetControlFromName(uts);
+                        SRSAPOCOMControl control = controlEnum2.GetControlFromName(uts);
                         if(control != null) {
                             control.Value = (int) value;
                         }
@@ -2379,7 +2379,7 @@ namespace FenvaZa
                 SRSAPOCOMControl control;
                 try
                 {
-                    control = (SRSAPOCOMControl)controlEnum2.GetControlFromName(uts);
+                    control = controlEnum2.GetControlFromName(uts);
                 }
                 catch (Exception)
                 {
@@ -2414,7 +2414,7 @@ namespace FenvaZa
                 SRSAPOCOMControl control;
                 try
                 {
-                    control = (SRSAPOCOMControl)controlEnum2.GetControlFromName(uts);
+                    control = controlEnum2.GetControlFromName(uts);
                 }
                 catch (Exception)
                 {
@@ -3038,7 +3038,7 @@ namespace FenvaZa
                         if (oVal != null)
                         {
                             int nVal = (int)oVal;
-                            if ((int)nVal >= 0)
+                            if (nVal >= 0)
                             {
                                 value = nVal;
                             }
