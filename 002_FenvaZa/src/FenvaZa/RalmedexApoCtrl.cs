@@ -1563,7 +1563,6 @@ namespace FenvaZa
         /// </summary>
         bool SetToDefaultOperationMode()
         {
-            bool bSuccess = false;
             string strOperationMode = "";
             switch (iDeviceType)
             {
@@ -1578,8 +1577,7 @@ namespace FenvaZa
                     break;
             }
 
-            bSuccess = SetOpMode(GetOpModeNumfromStr(strOperationMode));
-            return bSuccess;
+            return SetOpMode(GetOpModeNumfromStr(strOperationMode));
         }
         /// <summary>
         /// nVal is passed by value, so every value read in this method reaches the caller only
@@ -2444,8 +2442,7 @@ namespace FenvaZa
             SRSAPOConfigProperty prop = config_enum["Product Name"];
             value = prop.Value;
 
-            bool bSuccess = true;
-            return bSuccess;
+            return true;
         }
         #endregion
 
@@ -2901,8 +2898,7 @@ namespace FenvaZa
                         // outer catch returns "".
                         if (oKeyVal.Equals(0))
                         {
-                            int nCase = iDeviceType;
-                            switch (nCase)
+                            switch (iDeviceType)
                             {
                                 case ((int)DeviceType.kInternalSpeaker):
                                     keyVal = "ApoOpMode:" + DefaultInternal + "/UAPO3-Internal Stereo";
