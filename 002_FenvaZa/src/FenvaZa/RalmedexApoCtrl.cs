@@ -1714,7 +1714,7 @@ namespace FenvaZa
                         }
                         else if (opMode.IndexOf("UAPO3-Docking Station", StringComparison.OrdinalIgnoreCase) != -1)
                         {
-                            nVal = 3;
+                            nVal = (int)DeviceType.kDockingStation;
                         }
                         else
                         {
@@ -2551,29 +2551,26 @@ namespace FenvaZa
                     case ApoCommand.apoPutSpeakerType:
                         // iDeviceType must be assigned before SetApoModeFromRegistryKey, because
                         // that method reads SpeakerString and picks its default from iDeviceType.
-                        // The literal cases 0 to 3 assume DeviceType's numeric values line up with
-                        // the order Internal, Headphones, External, Docking. Any other value only
-                        // changes iDeviceType and the stored mode, and returns false.
+                        // A value that is no DeviceType only changes iDeviceType and the stored
+                        // mode, and returns false.
                         iDeviceType = iValue;
                         SetApoModeFromRegistryKey();
                         switch (iValue)
                         {
-                            case 0:
+                            case (int)DeviceType.kInternalSpeaker:
                                 bSuccess = Set(ParamId.RALMEDEX_APO_OUT_TYPE, (int)DeviceType.kInternalSpeaker, true);
                                 break;
 
-                            case 1:
+                            case (int)DeviceType.kHeadphones:
                                 bSuccess = Set(ParamId.RALMEDEX_APO_OUT_TYPE, (int)DeviceType.kHeadphones, true);
                                 break;
 
-                            case 2:
+                            case (int)DeviceType.kExternalSpeaker:
                                 bSuccess = Set(ParamId.RALMEDEX_APO_OUT_TYPE, (int)DeviceType.kExternalSpeaker, true);
                                 break;
 
-                            case 3:
-                                // 3 is used as the docking station out type here and in
-                                // Get(RALMEDEX_APO_OUT_TYPE). The two places must stay in step.
-                                bSuccess = Set(ParamId.RALMEDEX_APO_OUT_TYPE, 3, true);
+                            case (int)DeviceType.kDockingStation:
+                                bSuccess = Set(ParamId.RALMEDEX_APO_OUT_TYPE, (int)DeviceType.kDockingStation, true);
                                 break;
                         }
                         break;
