@@ -1003,12 +1003,12 @@ namespace FenvaZa
         /// </summary>
         public static RegistryKey GetAppRegKey(bool writable)
         {
-            string levelField = @"Software\NORRELIX Labs\APO\APO GUI";
+            string appKeyPath = @"Software\NORRELIX Labs\APO\APO GUI";
 
             if (writable)
-                return Registry.LocalMachine.CreateSubKey(levelField);
+                return Registry.LocalMachine.CreateSubKey(appKeyPath);
             else
-                return Registry.LocalMachine.OpenSubKey(levelField, false);
+                return Registry.LocalMachine.OpenSubKey(appKeyPath, false);
         }
         #endregion
 
