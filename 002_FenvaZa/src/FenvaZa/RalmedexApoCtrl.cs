@@ -3089,8 +3089,8 @@ namespace FenvaZa
             string valLoc = SpeakerString;
             string uapoStr = SpeakerUAPOString;
 
-            int iDash = opMode.LastIndexOf(':');
-            if (iDash != -1)
+            int iColon = opMode.LastIndexOf(':');
+            if (iColon != -1)
             {
                 int iSlash = opMode.LastIndexOf('/');
                 if (iSlash == -1)
