@@ -576,11 +576,11 @@ namespace FenvaZa
                                 if (inteldspapo != null)
                                 {
                                     //Get the module name from the plugin and compare it with the APO plugin ID
-                                    string modelname;
+                                    string moduleName;
                                     string dllName;
-                                    inteldspapo.GetModuleInfo(out modelname, out dllName);
+                                    inteldspapo.GetModuleInfo(out moduleName, out dllName);
 
-                                    if (modelname.Equals("SS3D"))
+                                    if (moduleName.Equals("SS3D"))
                                     {
                                         bIntelGui = true;
 
