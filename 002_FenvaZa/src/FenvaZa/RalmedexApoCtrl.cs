@@ -2185,9 +2185,9 @@ namespace FenvaZa
                 string productName = prop.Value;
 
                 SRSAPOOpModeEnumerator modeEnum = InterfaceEndpoint.GetOpModeEnumerator();
-                for (SRSOperatingMode strModeType = modeEnum.Next(); strModeType != null; strModeType = modeEnum.Next())
+                for (SRSOperatingMode mode = modeEnum.Next(); mode != null; mode = modeEnum.Next())
                 {
-                    string strType = strModeType.Name;
+                    string strType = mode.Name;
 
                     if (sTechName.Equals("SS3D"))
                     {
