@@ -2187,11 +2187,11 @@ namespace FenvaZa
                 SRSAPOOpModeEnumerator modeEnum = InterfaceEndpoint.GetOpModeEnumerator();
                 for (SRSOperatingMode mode = modeEnum.Next(); mode != null; mode = modeEnum.Next())
                 {
-                    string strType = mode.Name;
+                    string strModeName = mode.Name;
 
                     if (sTechName.Equals("SS3D"))
                     {
-                        if ((strType.Contains("UAPO3-Baseline") == false && strType.Contains("UAPO3-Surround") == false && strType.Contains("UAPO3-3D") == false) || strType.Contains(speakerType) == false)
+                        if ((strModeName.Contains("UAPO3-Baseline") == false && strModeName.Contains("UAPO3-Surround") == false && strModeName.Contains("UAPO3-3D") == false) || strModeName.Contains(speakerType) == false)
                             continue;
 
                         bInstalled = true;
@@ -2199,10 +2199,10 @@ namespace FenvaZa
                     }
                     else if (sTechName.Equals("HPX"))
                     {
-                        if (strType.Contains("UAPO3-Entertainment") == true || strType.Contains("UAPO3-Game") == true ||
-                            strType.Contains("UAPO3-Sports") == true)
+                        if (strModeName.Contains("UAPO3-Entertainment") == true || strModeName.Contains("UAPO3-Game") == true ||
+                            strModeName.Contains("UAPO3-Sports") == true)
                         {
-                            if (strType.Contains(speakerType) == true)
+                            if (strModeName.Contains(speakerType) == true)
                             {
                                 bInstalled = true;
                                 break;
