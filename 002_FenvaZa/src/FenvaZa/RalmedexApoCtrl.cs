@@ -1542,7 +1542,7 @@ namespace FenvaZa
         /// </summary>
         bool IsDockingStationConnected()
         {
-            bool iRet = false;
+            bool bConnected = false;
             using (RegistryKey fxSubKey = Registry.LocalMachine.OpenSubKey(sDockingStationKey))
             {
                 if (fxSubKey != null)
@@ -1550,11 +1550,11 @@ namespace FenvaZa
                     object oType = fxSubKey.GetValue("{3BA0CD54-830F-4551-A6EB-F3EAB68E3700},13", 0);
                     if (oType != null && oType.Equals(0) == false)
                     { //Docking station type
-                        iRet = true;
+                        bConnected = true;
                     }
                 }
             }
-            return iRet;
+            return bConnected;
         }
 
         /// <summary>
