@@ -1334,7 +1334,7 @@ namespace FenvaZa
         /// </summary>
         public void GetHeadphoneInfoFromApo()
         {
-            HpeqType temp;
+            HpeqType hpeq;
 
             IHpeqInfo myHpeqInfo = null;
             string szDTSCS;
@@ -1363,8 +1363,8 @@ namespace FenvaZa
                 {
                     while (true)
                     {
-                        temp = myHpeqInfo[indexUint];
-                        HeadphoneInfoList.Add(temp);
+                        hpeq = myHpeqInfo[indexUint];
+                        HeadphoneInfoList.Add(hpeq);
                         indexUint += 1;
                     }
                 }
