@@ -119,20 +119,20 @@ namespace FenvaZa
         /// </summary>
         public static int CurrentAPOOutputType(OutType out_type)
         {
-            int tmp = (int)APOOutputType.kInternal;
+            int output_type = (int)APOOutputType.kInternal;
             switch (out_type)
             {
                 case OutType.otInternal:
-                    tmp = (int)APOOutputType.kInternal;
+                    output_type = (int)APOOutputType.kInternal;
                     break;
                 case OutType.otExternal:
-                    tmp = (int)APOOutputType.kExternal;
+                    output_type = (int)APOOutputType.kExternal;
                     break;
                 case OutType.otHeadphone:
-                    tmp = (int)APOOutputType.kHeadphone;
+                    output_type = (int)APOOutputType.kHeadphone;
                     break;
             }
-            return tmp;
+            return output_type;
         }
 
         public OutType CurrentOutputType
@@ -172,23 +172,23 @@ namespace FenvaZa
         /// </summary>
         public string DefaultOpMode(OutType out_type)
         {
-            string tmp = "";
+            string default_mode = "";
             switch (out_type)
             {
                 case OutType.otInternal:
-                    tmp = DefaultInternal;
+                    default_mode = DefaultInternal;
                     break;
                 case OutType.otExternal:
-                    tmp = DefaultExternal2;
+                    default_mode = DefaultExternal2;
                     break;
                 case OutType.otHeadphone:
-                    tmp = DefaultExternal1;
+                    default_mode = DefaultExternal1;
                     break;
                 default:
                     break;
             }
 
-            return tmp;
+            return default_mode;
         }
 
         public int iDeviceType { get; set; }
