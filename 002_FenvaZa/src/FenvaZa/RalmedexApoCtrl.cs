@@ -1395,35 +1395,35 @@ namespace FenvaZa
             string coummunicationStr;
             string autoStr;
 
-            string strTmp = "";
+            string speakerUapoStr = "";
             switch (iDeviceType)
             {
                 case (int)DeviceType.kInternalSpeaker:
-                    strTmp = "UAPO3-Internal Stereo";
+                    speakerUapoStr = "UAPO3-Internal Stereo";
                     break;
                 case (int)DeviceType.kHeadphones:
-                    strTmp = HeadphoneString;
+                    speakerUapoStr = HeadphoneString;
                     break;
                 case (int)DeviceType.kExternalSpeaker:
-                    strTmp = "UAPO3-External Stereo";
+                    speakerUapoStr = "UAPO3-External Stereo";
                     break;
                 case (int)DeviceType.kDockingStation:
-                    strTmp = "UAPO3-Docking Station";
+                    speakerUapoStr = "UAPO3-Docking Station";
                     break;
             }
 
-            baselineStr = String.Format("ApoOpMode:UAPO3-Baseline/{0}", strTmp);
-            threeDeeStr = String.Format("ApoOpMode:UAPO3-3D/{0}", strTmp);
-            surroundStr = String.Format("ApoOpMode:UAPO3-Surround/{0}", strTmp);
-            stereoWideStr = String.Format("ApoOpMode:UAPO3-Stereo Wide/{0}", strTmp);
-            stereoFrontStr = String.Format("ApoOpMode:UAPO3-Stereo Front/{0}", strTmp);
-            stereoTradStr = String.Format("ApoOpMode:UAPO3-RALMEDEX Stereo Traditional/{0}", strTmp);
-            autoStr = String.Format("ApoOpMode:UAPO3-Automatic/{0}", strTmp);
-            entertainmentStr = String.Format("ApoOpMode:UAPO3-Entertainment/{0}", strTmp);
-            musicStr = String.Format("ApoOpMode:UAPO3-Music/{0}", strTmp);
-            gamesStr = String.Format("ApoOpMode:UAPO3-Game/{0}", strTmp);
-            sportsStr = String.Format("ApoOpMode:UAPO3-Sports/{0}", strTmp);
-            coummunicationStr = String.Format("ApoOpMode:UAPO3-Communications/{0}", strTmp);
+            baselineStr = String.Format("ApoOpMode:UAPO3-Baseline/{0}", speakerUapoStr);
+            threeDeeStr = String.Format("ApoOpMode:UAPO3-3D/{0}", speakerUapoStr);
+            surroundStr = String.Format("ApoOpMode:UAPO3-Surround/{0}", speakerUapoStr);
+            stereoWideStr = String.Format("ApoOpMode:UAPO3-Stereo Wide/{0}", speakerUapoStr);
+            stereoFrontStr = String.Format("ApoOpMode:UAPO3-Stereo Front/{0}", speakerUapoStr);
+            stereoTradStr = String.Format("ApoOpMode:UAPO3-RALMEDEX Stereo Traditional/{0}", speakerUapoStr);
+            autoStr = String.Format("ApoOpMode:UAPO3-Automatic/{0}", speakerUapoStr);
+            entertainmentStr = String.Format("ApoOpMode:UAPO3-Entertainment/{0}", speakerUapoStr);
+            musicStr = String.Format("ApoOpMode:UAPO3-Music/{0}", speakerUapoStr);
+            gamesStr = String.Format("ApoOpMode:UAPO3-Game/{0}", speakerUapoStr);
+            sportsStr = String.Format("ApoOpMode:UAPO3-Sports/{0}", speakerUapoStr);
+            coummunicationStr = String.Format("ApoOpMode:UAPO3-Communications/{0}", speakerUapoStr);
             
 
             string checkStr;
@@ -2220,23 +2220,23 @@ namespace FenvaZa
 
         public bool SetUTSControlForAllOpModes(string uts, long value)
         {
-            string strTmp;
+            string speakerUapoStr;
             bool bSuccess = false;
             if (iDeviceType == (int)DeviceType.kHeadphones)
             {
-                strTmp = "UAPO3-Headphone";
+                speakerUapoStr = "UAPO3-Headphone";
             }
             else if (iDeviceType == (int)DeviceType.kExternalSpeaker)
             {
-                strTmp = "UAPO3-External Stereo";
+                speakerUapoStr = "UAPO3-External Stereo";
             }
             else if (iDeviceType == (int)DeviceType.kDockingStation)
             {
-                strTmp = "UAPO3-Docking Station";
+                speakerUapoStr = "UAPO3-Docking Station";
             }
             else
             {
-                strTmp = "UAPO3-Internal Stereo";
+                speakerUapoStr = "UAPO3-Internal Stereo";
             }
 
             try
@@ -2250,8 +2250,8 @@ namespace FenvaZa
                     // Only content modes of the current speaker family are written. Returns true
                     // if at least one control was set. A throw partway leaves earlier modes
                     // changed.
-                    if (CheckName(strModeType, strTmp, "UAPO3-Entertainment") || CheckName(strModeType, strTmp, "UAPO3-Music") || CheckName(strModeType, strTmp, "UAPO3-Game")
-                        || CheckName(strModeType, strTmp, "UAPO3-Sports") || CheckName(strModeType, strTmp, "UAPO3-Communications") 
+                    if (CheckName(strModeType, speakerUapoStr, "UAPO3-Entertainment") || CheckName(strModeType, speakerUapoStr, "UAPO3-Music") || CheckName(strModeType, speakerUapoStr, "UAPO3-Game")
+                        || CheckName(strModeType, speakerUapoStr, "UAPO3-Sports") || CheckName(strModeType, speakerUapoStr, "UAPO3-Communications") 
                         )
                     {
                         SRSAPOControlEnumerator controlEnum = mode[SRSAPOControlType.kSRSAPO_Cont_Public];
@@ -2281,22 +2281,22 @@ namespace FenvaZa
         public void SetUTSControlForSameSpeakerType(string uts, long value)
         {
 
-            string strTmp;
+            string speakerUapoStr;
             if (iDeviceType == (int)DeviceType.kHeadphones)
             {
-                strTmp = "UAPO3-Headphone";
+                speakerUapoStr = "UAPO3-Headphone";
             }
             else if (iDeviceType == (int)DeviceType.kExternalSpeaker)
             {
-                strTmp = "UAPO3-External Stereo";
+                speakerUapoStr = "UAPO3-External Stereo";
             }
             else if (iDeviceType == (int)DeviceType.kDockingStation)
             {
-                strTmp = "UAPO3-Docking Station";
+                speakerUapoStr = "UAPO3-Docking Station";
             }
             else
             {
-                strTmp = "UAPO3-Internal Stereo";
+                speakerUapoStr = "UAPO3-Internal Stereo";
             }
 
             try
@@ -2309,7 +2309,7 @@ namespace FenvaZa
 
                     // Only the 3D, Surround and Baseline modes of the current speaker family are
                     // written. Failures are silent.
-                    if (CheckName(strModeType, strTmp, "UAPO3-3D") || CheckName(strModeType, strTmp, "UAPO3-Surround") || CheckName(strModeType, strTmp, "UAPO3-Baseline"))
+                    if (CheckName(strModeType, speakerUapoStr, "UAPO3-3D") || CheckName(strModeType, speakerUapoStr, "UAPO3-Surround") || CheckName(strModeType, speakerUapoStr, "UAPO3-Baseline"))
                     {
                         SRSAPOControlEnumerator controlEnum = mode[SRSAPOControlType.kSRSAPO_Cont_Public];
                         ISRSAPOControlEnumerator2 controlEnum2 = (ISRSAPOControlEnumerator2)controlEnum;
