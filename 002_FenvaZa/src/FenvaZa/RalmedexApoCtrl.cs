@@ -2982,13 +2982,13 @@ namespace FenvaZa
                 {
                     if (appKey != null)
                     {
-                        object oVal1 = appKey.GetValue(valLocInternal, -1);
-                        object oVal2 = appKey.GetValue(valLocExternal, -1);
-                        object oVal3 = appKey.GetValue(valLocHeadphone, -1);
+                        object oInternal = appKey.GetValue(valLocInternal, -1);
+                        object oExternal = appKey.GetValue(valLocExternal, -1);
+                        object oHeadphone = appKey.GetValue(valLocHeadphone, -1);
 
-                        InternalVal = (int)oVal1;
-                        ExternalVal = (int)oVal2;
-                        HeadphoneVal = (int)oVal3;
+                        InternalVal = (int)oInternal;
+                        ExternalVal = (int)oExternal;
+                        HeadphoneVal = (int)oHeadphone;
                     }
                 }
             }
