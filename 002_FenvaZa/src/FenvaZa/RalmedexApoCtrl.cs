@@ -2713,17 +2713,17 @@ namespace FenvaZa
 
                 if(audioSupport.IsVendorID(InfoEndpoint.RegistryPath,"VEN_111D"))
                 {
-                    using (RegistryKey ralmedexRegKey = Registry.LocalMachine.OpenSubKey(@"Software\IDT\State"))
+                    using (RegistryKey idtRegKey = Registry.LocalMachine.OpenSubKey(@"Software\IDT\State"))
                     {
-                        if (ralmedexRegKey != null)
+                        if (idtRegKey != null)
                         {
-                            object t = ralmedexRegKey.GetValue("HP");
-                            if (t != null)
+                            object oHP = idtRegKey.GetValue("HP");
+                            if (oHP != null)
                             {
-                                string s = t.ToString();
+                                string sHP = oHP.ToString();
                                 // The IDT value counts as connected only when its text is exactly
                                 // "1".
-                                bHeadsetConnected = (0 == s.CompareTo("1"));
+                                bHeadsetConnected = (0 == sHP.CompareTo("1"));
                             }
 
                         }
