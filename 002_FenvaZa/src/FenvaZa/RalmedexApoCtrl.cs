@@ -3057,16 +3057,16 @@ namespace FenvaZa
                     if (appKey != null)
                     {
                         string[] values = appKey.GetValueNames();
-                        foreach (string m in values)
+                        foreach (string valueName in values)
                         {
-                            if (m != null)
+                            if (valueName != null)
                             {
-                                if (m.Contains(SpeakerString) == false)
+                                if (valueName.Contains(SpeakerString) == false)
                                 {
-                                    object oKeyVal = appKey.GetValue(m, 0);
+                                    object oKeyVal = appKey.GetValue(valueName, 0);
                                     if (!oKeyVal.Equals(0) && oKeyVal.ToString().Contains("ApoOpMode"))
                                     {
-                                        appKey.DeleteValue(m);
+                                        appKey.DeleteValue(valueName);
                                     }
                                 }
                             }
