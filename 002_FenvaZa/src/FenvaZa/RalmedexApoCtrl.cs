@@ -3124,8 +3124,8 @@ namespace FenvaZa
             string sKeyValLoc = "";
             sKeyValLoc = valLoc + "." + apoEndpoint.RegistryPath;
 
-            string sKeyValLoc2 = "";
-            sKeyValLoc2 = apoEndpoint.RegistryPath;
+            string sPathValLoc = "";
+            sPathValLoc = apoEndpoint.RegistryPath;
 
             try
             {
@@ -3141,7 +3141,7 @@ namespace FenvaZa
                             {
                                 if (opMode.Contains("UAPO3-Headphone") || opMode.Contains("UAPO3-External Stereo"))
                                 {
-                                    appKey.SetValue(sKeyValLoc2, opMode);
+                                    appKey.SetValue(sPathValLoc, opMode);
                                 }
                             }
                         }
