@@ -765,14 +765,14 @@ namespace FenvaZa
             // (InvalidCastException on the endpoint) is treated as speakers.
             if (newEPFF == FormFactor.kUnknown)
             {
-                Nullable<bool> bH = IsHeadsetConnected();
-                if (bH.HasValue == false)
+                Nullable<bool> bHeadset = IsHeadsetConnected();
+                if (bHeadset.HasValue == false)
                 {//no jack found
                     newEPFF = FormFactor.kSpeakers;
                 }
                 else
                 {
-                    newEPFF = (bH == true) ? FormFactor.kHeadphone : FormFactor.kSpeakers;
+                    newEPFF = (bHeadset == true) ? FormFactor.kHeadphone : FormFactor.kSpeakers;
                 }
             }
 
