@@ -1100,11 +1100,11 @@ namespace cynora
                     {
                         if (formFactor == FormFactor.External)
                         {
-                            using (var support2 = new AudioSupport())
+                            using (var audioSupport = new AudioSupport())
                             {
                                 // Unplugged external endpoints keep their mode at start.
-                                string mMDeviceIDFromApoEndpoint = support2.GetMMDevieIDFromApoEndpoint(regPath);
-                                if (support2.GetDeviceStatus(mMDeviceIDFromApoEndpoint) != EndpointDeviceState.DUUnplugged)
+                                string mMDeviceIDFromApoEndpoint = audioSupport.GetMMDevieIDFromApoEndpoint(regPath);
+                                if (audioSupport.GetDeviceStatus(mMDeviceIDFromApoEndpoint) != EndpointDeviceState.DUUnplugged)
                                 {
                                     this.SpeakerTypeChangedInRegistry(eI.audio_notify.RegistryPath, formFactor);
                                 }
