@@ -941,8 +941,8 @@ namespace cynora
                             // Ignore everything if this MM Device is unplugged
                             using (var audioSupport = new AudioSupport())
                             {
-                                string mMDeviceIDFromApoEndpoint = audioSupport.GetMMDevieIDFromApoEndpoint(eI.apo_reg_path);
-                                if (audioSupport.GetDeviceStatus(mMDeviceIDFromApoEndpoint) == EndpointDeviceState.DUUnplugged)
+                                string mmDeviceID = audioSupport.GetMMDevieIDFromApoEndpoint(eI.apo_reg_path);
+                                if (audioSupport.GetDeviceStatus(mmDeviceID) == EndpointDeviceState.DUUnplugged)
                                 {
                                     return;
                                 }
@@ -1103,8 +1103,8 @@ namespace cynora
                             using (var audioSupport = new AudioSupport())
                             {
                                 // Unplugged external endpoints keep their mode at start.
-                                string mMDeviceIDFromApoEndpoint = audioSupport.GetMMDevieIDFromApoEndpoint(regPath);
-                                if (audioSupport.GetDeviceStatus(mMDeviceIDFromApoEndpoint) != EndpointDeviceState.DUUnplugged)
+                                string mmDeviceID = audioSupport.GetMMDevieIDFromApoEndpoint(regPath);
+                                if (audioSupport.GetDeviceStatus(mmDeviceID) != EndpointDeviceState.DUUnplugged)
                                 {
                                     this.SpeakerTypeChangedInRegistry(eI.audio_notify.RegistryPath, formFactor);
                                 }
