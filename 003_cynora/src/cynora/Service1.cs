@@ -711,19 +711,19 @@ namespace cynora
 				SRSAPOConfigEnumerator config_params = ei.config_enum;
 
                 bool powerStateOn = true;
-                string temp_reg = "";
+                string endpoint_mode = "";
 
                 // The value is named after the endpoint's registry path, and 0 means missing. A
                 // stored int 0 also reads as missing, since Equals compares the boxed int.
-                object oNodeNumber = (appRegKey != null) ? appRegKey.GetValue(ei.RegistryPath, 0 /*default if missing*/) : 0;
-                if(!oNodeNumber.Equals( 0 ))
+                object oEndpointMode = (appRegKey != null) ? appRegKey.GetValue(ei.RegistryPath, 0 /*default if missing*/) : 0;
+                if(!oEndpointMode.Equals( 0 ))
                 {
-                    temp_reg = oNodeNumber.ToString();
+                    endpoint_mode = oEndpointMode.ToString();
                 }
 
                 // A headphone form factor is handled as internal speakers when this endpoint's
                 // stored value names the external stereo mode.
-                if( (new_form_factor == FormFactor.Basic) && temp_reg.Contains("UAPO3-External Stereo")  )
+                if( (new_form_factor == FormFactor.Basic) && endpoint_mode.Contains("UAPO3-External Stereo")  )
                 {
                     new_form_factor = FormFactor.Internal;
                 }
