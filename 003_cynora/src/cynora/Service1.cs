@@ -603,11 +603,9 @@ namespace cynora
             
             try
             {
-                SRSCOMEndpointInfo pCurrent = Endpoint;
-
                 string productName;
                 // If this lookup throws, the catch returns false and the op mode scan never runs.
-                productName = pCurrent.config_enum["Product Name"].Value;
+                productName = Endpoint.config_enum["Product Name"].Value;
                 if (sTechName.Equals("HPX"))
                 {
                     if (productName.Contains("RALMEDEX Audio") || productName.Contains("RALMEDEX Headphone-X"))
@@ -624,7 +622,7 @@ namespace cynora
                     }
                 }
 
-                SRSAPOOpModeEnumerator modes = pCurrent.GetOpModeEnumerator();
+                SRSAPOOpModeEnumerator modes = Endpoint.GetOpModeEnumerator();
                 for (NORRELIXOperatingMode mode = modes.Next(); mode != null; mode = modes.Next())
                 {
                     string mode_name = mode.Name;
