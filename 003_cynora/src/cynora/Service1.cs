@@ -572,12 +572,12 @@ namespace cynora
         {
             using (RegistryKey app_reg_key = GetAppRegKey(true))
             {
-                var norrelixCOMOperatingMode = ei.OpMode;
-                if (norrelixCOMOperatingMode == null)
+                var op_mode = ei.OpMode;
+                if (op_mode == null)
                 {
                     return;
                 }
-                string op_name = norrelixCOMOperatingMode.Name;
+                string op_name = op_mode.Name;
                 string op_type = null;
                 if (op_name.Contains("Internal Stereo")) op_type = kRegInternal;
                 else if (op_name.Contains("External Stereo")) op_type = kRegExternal;
