@@ -57,8 +57,8 @@ namespace DevicePresetsController
             // values; a null read throws here.
             DevicePreset devicePreset = devicePresetSrc.Read();
 
-            nsSetting.GetFloatSetting(out float _float);
-            devicePreset.EQGains[eqBand] = _float;
+            nsSetting.GetFloatSetting(out float gain);
+            devicePreset.EQGains[eqBand] = gain;
 
             // update the corresponding DevicePreset's EQ gain
             devicePresetSrc.Save(devicePreset);
