@@ -146,9 +146,9 @@ namespace NahimicSettingsWPFControls
         public override void OnApplyTemplate()
         {
             base.OnApplyTemplate();
-            RadioButton checkBox = GetTemplateChild("PART_RadioButton") as RadioButton;
-            if (checkBox != null)
-                PART_RadioButton = checkBox;
+            RadioButton radioButton = GetTemplateChild("PART_RadioButton") as RadioButton;
+            if (radioButton != null)
+                PART_RadioButton = radioButton;
         }
         /// <summary>
         /// Linear search of all service profiles by exact, case-sensitive name. The first match
