@@ -571,7 +571,7 @@ namespace NahimicSettingsWPFControls
 
         }
 
-        public void ApplicationStreamListChanged(Guid profileId)
+        public void ApplicationStreamListChanged(Guid appId)
         {
 
         }
