@@ -431,7 +431,7 @@ namespace NahimicSettingsWPFControls
             // Suppresses the write-back in SelectionChanged until the end of this method.
             _bUpdateUI = true;
 
-            String exePath = null;
+            String exeName = null;
 
             INSProfile profile = null;
             _application.GetProfile(out profile);
@@ -440,14 +440,14 @@ namespace NahimicSettingsWPFControls
                 _profile = new NSProfile(profile);
                 if (_bShowCustomOption)
                 {
-                    bool IsCustom = false;
+                    bool canBeDeleted = false;
 
                     string name;
-                    _application.GetExeName(ref exePath);
+                    _application.GetExeName(ref exeName);
                     profile.GetName(out name);
-                    profile.CanBeDeleted(ref IsCustom);
+                    profile.CanBeDeleted(ref canBeDeleted);
                     // A deletable profile named after the exe is shown as the custom entry.
-                    if (IsCustom && exePath == name)
+                    if (canBeDeleted && exeName == name)
                     {
                         _profile.IsCustom = true;
                         _profile.Name = CustomOptionString;
