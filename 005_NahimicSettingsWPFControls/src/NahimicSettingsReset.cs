@@ -44,11 +44,11 @@ namespace NahimicSettingsWPFControls
         private bool CanBeReset()
         {
             bool bRes = true;
-            bool bBool;
+            bool bCanBeReset;
             foreach (INSSetting nsSetting in SettingsHandler.NSSettingList)
             {
-                nsSetting.CanBeReset(out bBool);
-                bRes = bRes & bBool;
+                nsSetting.CanBeReset(out bCanBeReset);
+                bRes = bRes & bCanBeReset;
             }
 
             return bRes;
