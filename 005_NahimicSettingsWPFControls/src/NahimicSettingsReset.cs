@@ -80,7 +80,7 @@ namespace NahimicSettingsWPFControls
                         }
                         break;
                     case ENahimicSettingType.NS_SETTING_TYPE_FLOAT:
-                        float fValue, fdFloatMin, fdFloatMax;
+                        float fValue, fMin, fMax;
 
                         if (_canBeReset)
                         {
@@ -89,12 +89,12 @@ namespace NahimicSettingsWPFControls
                         else
                         {
                             // Only the default is used; the min and max outputs are ignored.
-                            nsSetting.GetFloatTraits(out fValue, out fdFloatMin, out fdFloatMax);
+                            nsSetting.GetFloatTraits(out fValue, out fMin, out fMax);
                             nsSetting.SetFloatSetting(fValue);
                         }
                         break;
                     case ENahimicSettingType.NS_SETTING_TYPE_LONG:
-                        int lValue, nlMin, nlMax;
+                        int lValue, lMin, lMax;
 
                         if (_canBeReset)
                         {
@@ -102,7 +102,7 @@ namespace NahimicSettingsWPFControls
                         }
                         else
                         {
-                            nsSetting.GetLongTraits(out lValue, out nlMin, out nlMax);
+                            nsSetting.GetLongTraits(out lValue, out lMin, out lMax);
                             nsSetting.SetLongSetting(lValue);
                         }
                         break;
