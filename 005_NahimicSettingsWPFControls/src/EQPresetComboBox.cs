@@ -19,7 +19,7 @@ namespace NahimicSettingsWPFControls
         private int eqCustomIndex;
         private System.Threading.Timer _delayedNotifyTimer;
         private bool _isInitialized;
-        private System.Threading.Timer _UpdateEqSettingsNotifyTimer;
+        private System.Threading.Timer _updateEqSettingsTimer;
         // Register a dependency property
         //
         // Since the CurrentEQProfile property needs to have a value that is accessible within the schemas, 
@@ -230,13 +230,13 @@ namespace NahimicSettingsWPFControls
             }
 
             SettingsHandler.IsBlind = true;
-            if (_UpdateEqSettingsNotifyTimer == null)
+            if (_updateEqSettingsTimer == null)
             {
-                _UpdateEqSettingsNotifyTimer = new System.Threading.Timer(UpdateEqSettingsCallback, null, 200, Timeout.Infinite);
+                _updateEqSettingsTimer = new System.Threading.Timer(UpdateEqSettingsCallback, null, 200, Timeout.Infinite);
             }
             else
             {
-                _UpdateEqSettingsNotifyTimer.Change(200, Timeout.Infinite);
+                _updateEqSettingsTimer.Change(200, Timeout.Infinite);
             }
         }
         /// <summary>
