@@ -254,15 +254,15 @@ namespace NahimicSettingsWPFControls
         }
         private void UpdateEqSettings()
         {
-            String str = (String)PART_EQPresetComboBox.SelectedItem;
-            if (str == null)
+            String presetName = (String)PART_EQPresetComboBox.SelectedItem;
+            if (presetName == null)
             {
                 return;
             }
             // "Custom" is a display-only entry, so choosing it never sets a driver preset.
-            if (str!= "Custom")
+            if (presetName!= "Custom")
             {
-                SetCurrentEqPreset(str);
+                SetCurrentEqPreset(presetName);
             }
         }
         /// <summary>
@@ -281,9 +281,9 @@ namespace NahimicSettingsWPFControls
                 (Action)(() =>
                 {                    
                 SettingsHandler.IsMuted = true;
-                String str = GetCurrentEqPreset();
+                String presetName = GetCurrentEqPreset();
 
-                if (str == null)
+                if (presetName == null)
                 {
                     if (eqPresetList.Count <= eqCustomIndex)
                     {
@@ -294,12 +294,12 @@ namespace NahimicSettingsWPFControls
                 }
                 else
                 {
-                    PART_EQPresetComboBox.SelectedItem = str;
+                    PART_EQPresetComboBox.SelectedItem = presetName;
                     if (eqPresetList.Count > eqCustomIndex && PART_EQPresetComboBox.SelectedIndex != eqCustomIndex)
                     {
                         eqPresetList.RemoveAt(eqCustomIndex);
                     }
-                    CurrentEQProfile = str;
+                    CurrentEQProfile = presetName;
                 }
 
                 SettingsHandler.IsMuted = false;
