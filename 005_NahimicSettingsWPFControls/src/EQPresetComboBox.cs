@@ -84,17 +84,17 @@ namespace NahimicSettingsWPFControls
         }
         private int GetEqPresetCount()
         {
-            int nb = 0;
+            int count = 0;
             if (EqType == EEqType.Render)
             {
-                SettingsHandler.NSProfile.GetEqPresetCount(out nb);
+                SettingsHandler.NSProfile.GetEqPresetCount(out count);
             }
             else
             {
-                NahimicSettingsControl.s_NahimicSettings.GetCaptureEqPresetCount(out nb);
+                NahimicSettingsControl.s_NahimicSettings.GetCaptureEqPresetCount(out count);
 
             }
-            return nb;
+            return count;
         }
         private string GetEqPresetName(int index)
         {
