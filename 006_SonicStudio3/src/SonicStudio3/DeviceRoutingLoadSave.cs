@@ -60,34 +60,34 @@ namespace SonicStudio3
             // Each rule gets a new GUID, so calling this twice for one exe stores two entries.
             DeviceRoutingDataSystem.GetProfilesStore().CreateItem("Profile", ref item);
             IStore profileStore = (IStore)item;
-            IItem item5;
-            profileStore.GetValueItem("ID", out item5);
-            IValueGuid valueItem = (IValueGuid)item5;
+            IItem idItem;
+            profileStore.GetValueItem("ID", out idItem);
+            IValueGuid valueItem = (IValueGuid)idItem;
             Guid id = Guid.NewGuid();
             valueItem.Set(id);
-            IItem item2;
-            profileStore.GetValueItem("szExeFullPath", out item2);
-            ((IValueString)item2).Set(profile.FullPath);
-            IItem item3;
-            profileStore.GetValueItem("szMMDeviceId", out item3);
-            ((IValueString)item3).Set(mmDeviceId);
-            IItem item6;
-            profileStore.GetValueItem("szExeName", out item6);
-            ((IValueString)item6).Set(profile.Name);
+            IItem exePathItem;
+            profileStore.GetValueItem("szExeFullPath", out exePathItem);
+            ((IValueString)exePathItem).Set(profile.FullPath);
+            IItem mmDeviceIdItem;
+            profileStore.GetValueItem("szMMDeviceId", out mmDeviceIdItem);
+            ((IValueString)mmDeviceIdItem).Set(mmDeviceId);
+            IItem exeNameItem;
+            profileStore.GetValueItem("szExeName", out exeNameItem);
+            ((IValueString)exeNameItem).Set(profile.Name);
             // The package path is written only when present, so curProfile.PackagePath may be
             // absent on read.
             if (profile.PackagePath != null)
             {
-                IItem item8;
-                profileStore.GetValueItem("szPckgPath", out item8);
-                ((IValueString)item8).Set(profile.PackagePath);
+                IItem packagePathItem;
+                profileStore.GetValueItem("szPckgPath", out packagePathItem);
+                ((IValueString)packagePathItem).Set(profile.PackagePath);
             }
-            IItem item7;
-            profileStore.GetValueItem("bState", out item7);
-            ((IValueBool)item7).Set(profile.State);
-            IItem item9;
-            profileStore.GetValueItem("bIsCreated", out item9);
-            ((IValueBool)item9).Set(true);
+            IItem stateItem;
+            profileStore.GetValueItem("bState", out stateItem);
+            ((IValueBool)stateItem).Set(profile.State);
+            IItem isCreatedItem;
+            profileStore.GetValueItem("bIsCreated", out isCreatedItem);
+            ((IValueBool)isCreatedItem).Set(true);
             return true;
         }
 
