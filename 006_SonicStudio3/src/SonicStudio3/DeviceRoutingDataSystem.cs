@@ -14,7 +14,7 @@ namespace SonicStudio3
 
         static DataSystemEnumerator _dataSystemEnum;
         static IStore _dataSystem;
-        static IStore _storeItem;
+        static IStore _profilesStore;
 
         public static IStore GetMainStore()
         {
@@ -46,17 +46,17 @@ namespace SonicStudio3
             {
                 // The "Profiles" child store is looked up once and reused; the main store is
                 // opened first if needed.
-                if (_storeItem == null)
+                if (_profilesStore == null)
                 {
                     IItem item;
                     DeviceRoutingDataSystem.GetMainStore().GetStoreItem("Profiles", out item);
-                    _storeItem = (DataSystem.IStore)item;
+                    _profilesStore = (DataSystem.IStore)item;
                 }
-                if (_storeItem == null)
+                if (_profilesStore == null)
                 {
                     throw new InvalidOperationException("invalid parameter ! ");
                 }
-                return _storeItem;
+                return _profilesStore;
             }
         }
 
