@@ -11,7 +11,7 @@ namespace FenbeTec.HttpRequest
 	{
 		protected ApplicationInfo _appInfo;
 		protected ResponseDelegate<T> _responseDelegate;
-		protected object _userDdata;
+		protected object _userData;
 
 		
 		protected abstract String CreateUrl();			//必須實作URL的建立，由衍生者決定
@@ -21,12 +21,12 @@ namespace FenbeTec.HttpRequest
 		{
 			this._appInfo = appInfo;
 			this._responseDelegate = responseDelegate;
-			this._userDdata = userData;
+			this._userData = userData;
 		}
 		
 		protected RequestHandler<T> CreateHandler(WebRequest req, Byte[] postData)
 		{
-			return new RequestHandler<T>(req, postData, this._userDdata, this._responseDelegate);
+			return new RequestHandler<T>(req, postData, this._userData, this._responseDelegate);
 		}
 
 		/// <summary>
