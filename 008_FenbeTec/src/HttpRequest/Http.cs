@@ -123,11 +123,11 @@ namespace FenbeTec.HttpRequest
 		protected void AskForPostStream()
 		{
 			// The handler itself is the async state, because the static callback needs it back.
-			this._request.BeginGetRequestStream(new AsyncCallback(AskForPostStreamStream_Callback), this);
+			this._request.BeginGetRequestStream(new AsyncCallback(AskForPostStream_Callback), this);
 		}
 	
 		// 處理準備 upload steam，按路徑A->B
-		private static void AskForPostStreamStream_Callback(System.IAsyncResult asynchronousResult)
+		private static void AskForPostStream_Callback(System.IAsyncResult asynchronousResult)
 		{
 			//get back original RSH
 			RequestHandlerBase rsh = (RequestHandlerBase)(asynchronousResult.AsyncState);
