@@ -87,14 +87,14 @@ namespace FenbeTec.HttpRequest
 			
 			StringBuilder stringBuilder = new StringBuilder();			
 			stringBuilder.Append("nonce=").Append(nonce).Append("&signature_method=").Append(signatureMethod).Append("&timestamp=").Append(timestamp);
-			String signaturer = Crypto.DoHMacSH1
+			String signature = Crypto.DoHMacSH1
 									(Crypto.UrlEncodeUpperCase(stringBuilder.ToString()), appInfo.progKey);
 			
 			StringBuilder strBuilder = new StringBuilder();
 			strBuilder.Append("signature_method=\"").Append(signatureMethod).Append("\",")
 				.Append("timestamp=\"").Append(timestamp).Append("\",")
 				.Append("nonce=\"").Append(nonce).Append("\",")
-				.Append("signature=\"").Append(signaturer).Append("\"");
+				.Append("signature=\"").Append(signature).Append("\"");
 			return strBuilder.ToString();
 		}
 		
