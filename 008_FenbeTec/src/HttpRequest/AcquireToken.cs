@@ -94,8 +94,7 @@ namespace FenbeTec.HttpRequest
 
     protected override string CreateUrl()
     {
-      string url = this._serviceGatewayUrl + "/member/acquiretoken/";
-      return url;
+      return this._serviceGatewayUrl + "/member/acquiretoken/";
     }
 
     protected override string CreateXmlData()
@@ -112,8 +111,7 @@ namespace FenbeTec.HttpRequest
             new XElement("time", timestamp)
           );
 
-      string xmlStr = root.ToString();
-      return xmlStr;
+      return root.ToString();
     }
   }
 }

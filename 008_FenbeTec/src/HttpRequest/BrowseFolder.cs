@@ -88,8 +88,7 @@ namespace FenbeTec.HttpRequest
 
     protected override string CreateUrl()
     {
-      string url = this._infoRelayURL + "/folder/browse/";
-      return url;
+      return this._infoRelayURL + "/folder/browse/";
     }
 
     protected override string CreateXmlData()
@@ -104,8 +103,7 @@ namespace FenbeTec.HttpRequest
             new XElement("language", language)
           );
 
-      string xmlStr = root.ToString();
-      return xmlStr;
+      return root.ToString();
     }
   }
 }

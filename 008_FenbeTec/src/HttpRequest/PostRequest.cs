@@ -103,11 +103,10 @@ namespace FenbeTec.HttpRequest
 		/// </summary>
 		private static String CreateCookieString(String sequenceID)
 		{
-			String cookieStr = "Cookie=OMNISTORE_VER=1_0;"+
+			return "Cookie=OMNISTORE_VER=1_0;"+
 							";EEE_MANU=MISALIN"+
 							";EEE_PROD=AWS"+
 							";sid="+sequenceID+";";
-			return cookieStr;
 		}
 	}
 	
