@@ -48,7 +48,7 @@ namespace NhSMConfig
         }
 
         /// <summary> try get the theme associated with the running config, if not available take the default one </summary>
-        public static void LoadAssociatedTheme(ResourceDictionary control)
+        public static void LoadAssociatedTheme(ResourceDictionary resources)
         {
             try
             {
@@ -74,7 +74,7 @@ namespace NhSMConfig
                                 if (ThemesAssociation[themeToCheck].IsAssociated(hardwareIds[idToCheck]))
                                 {
                                     //Load Theme
-                                    AlleVel.AlleVel.LoadTheme(control, ThemesAssociation[themeToCheck].ThemeName);
+                                    AlleVel.AlleVel.LoadTheme(resources, ThemesAssociation[themeToCheck].ThemeName);
                                     return;
                                 }    
                             }
@@ -83,12 +83,12 @@ namespace NhSMConfig
                 }
 
                 // Reached only when no device matches any association.
-                AlleVel.AlleVel.LoadTheme(control, "BriveriaROG2Theme");
+                AlleVel.AlleVel.LoadTheme(resources, "BriveriaROG2Theme");
             }
             catch (System.Exception e)
             {
                 System.Console.WriteLine("Failed to detect the motherboard ID : \n" + e.Message);
-                AlleVel.AlleVel.LoadTheme(control, "BriveriaROG2Theme");
+                AlleVel.AlleVel.LoadTheme(resources, "BriveriaROG2Theme");
             }
 
         }
