@@ -53,15 +53,15 @@ namespace NhSMConfig
             try
             {
                 //Query the media devices Id
-                using ManagementObjectSearcher myObject = new ManagementObjectSearcher(@"\root\cimv2", "Select * From Win32_PnPEntity WHERE ClassGuid='{4D36E96C-E325-11CE-BFC1-08002BE10318}'");
-                if (myObject != null)
+                using ManagementObjectSearcher searcher = new ManagementObjectSearcher(@"\root\cimv2", "Select * From Win32_PnPEntity WHERE ClassGuid='{4D36E96C-E325-11CE-BFC1-08002BE10318}'");
+                if (searcher != null)
                 {
                     //Browse to the Id list
-                    using ManagementObjectCollection devices = myObject.Get();
-                    foreach (ManagementObject currentPCIDevice in devices)
+                    using ManagementObjectCollection devices = searcher.Get();
+                    foreach (ManagementObject device in devices)
                     {
                         //Get the current HardwareIds
-                        string[] hardwareIds = (string[])currentPCIDevice.GetPropertyValue("HardwareID");
+                        string[] hardwareIds = (string[])device.GetPropertyValue("HardwareID");
                         if (hardwareIds == null)
                             continue;
 
