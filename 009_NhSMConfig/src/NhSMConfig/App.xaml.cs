@@ -139,11 +139,11 @@ namespace NhSMConfig
             if (e.Exception.GetType() == typeof(System.Runtime.InteropServices.COMException))
             {
                 System.Runtime.InteropServices.COMException commException = (System.Runtime.InteropServices.COMException)e.Exception;
-                int exceptionCodeForCallCanceled = -2003303418;
+                int renderThreadFailureCode = -2003303418;
 
                 // This error code triggers a restart, which passes "/restart" so the new instance
                 // bypasses the mutex check.
-                if (commException.ErrorCode == exceptionCodeForCallCanceled)
+                if (commException.ErrorCode == renderThreadFailureCode)
                 {
                     System.Diagnostics.Process.Start(Application.ResourceAssembly.Location, "/restart");
                     Application.Current.Shutdown();
