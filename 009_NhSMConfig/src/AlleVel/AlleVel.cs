@@ -37,8 +37,7 @@ namespace AlleVel
             string AssemblyName = typeof(AlleVel).Assembly.GetName().Name;
             string uri = "pack://application:,,,/" + AssemblyName + ";component/";
             uri += xamlResourceFile;
-            Uri myResourceDictionaryUri = new Uri(uri);
-            resDict.Source = myResourceDictionaryUri;
+            resDict.Source = new Uri(uri);
             resources.MergedDictionaries.Add(resDict);
         }
     }

@@ -126,8 +126,7 @@ namespace NhSMConfig
             {
                 using (StreamWriter w = File.AppendText(logFileName))
                 {
-                    string log = $"{DateTime.Now} : {textToLog}";
-                    w.WriteLine(log);
+                    w.WriteLine($"{DateTime.Now} : {textToLog}");
                 }
             }
             catch { }
